@@ -524,5 +524,26 @@ namespace System
 
             return exception;
         }
+
+        /// <summary>
+        /// Invokes the delegate with the arguments; a null delegate does nothing. An exception of
+        /// the invoked method is rethrown as it is.
+        /// </summary>
+        public static void SafeInvoke(this Delegate handler, params object[] args)
+        {
+            if (handler == null)
+            {
+                return;
+            }
+
+            try
+            {
+                handler.DynamicInvoke(args);
+            }
+            catch (TargetInvocationException tie) when (tie.InnerException != null)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(tie.InnerException).Throw();
+            }
+        }
     }
 }

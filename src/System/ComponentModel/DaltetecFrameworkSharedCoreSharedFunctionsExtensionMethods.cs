@@ -5,7 +5,6 @@ namespace System.ComponentModel
     using System.Linq.Expressions;
     using System.Windows;
 
-    using Microsoft.Practices.Composite.Regions;
 
     public static class DaltetecFrameworkSharedCoreSharedFunctionsExtensionMethods
     {

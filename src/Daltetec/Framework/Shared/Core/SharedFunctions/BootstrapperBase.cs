@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.Contracts;
+using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using Microsoft.Practices.Composite;
@@ -118,6 +119,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         /// </summary>
         protected virtual void CreateResourceProvider()
         {
+            ServiceLocator.RegisterInstance<ILocalizedResourceProvider>(new ResourceFileProvider(), ContainerExtensions.LifetimePolicy.ContainerControlled);
         }
 
         protected virtual void ConfigureResourceProvider()

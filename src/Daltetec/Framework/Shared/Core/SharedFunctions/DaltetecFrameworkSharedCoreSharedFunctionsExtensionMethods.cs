@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.Serialization;
-using Daltetec.Framework.Shared.Core.System;
 
 namespace Daltetec.Framework.Shared.Core.SharedFunctions
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
-using Daltetec.Framework.Shared.Core.System;
 
 namespace Daltetec.Framework.Shared.Core.SharedFunctions
 {

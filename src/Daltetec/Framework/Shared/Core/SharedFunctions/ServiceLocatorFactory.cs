@@ -66,6 +66,8 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         //seventh - our initialize instances extension (runs in post setup)
         unityContainer.AddNewExtension<InitializeInstanceExtension>();
 
+        unityContainer.AddNewExtension<ReaderWriterLockExtension>();
+
         locator = unityContainer.Resolve<IServiceLocator>();
 
         // The scope manager is resolved once and registered back as a container-controlled

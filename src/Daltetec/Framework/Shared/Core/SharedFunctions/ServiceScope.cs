@@ -29,7 +29,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
     {
       // The scope resolves from its own child container. It is registered with the parent's scope
       // manager.
-      ServiceLocator = serviceLocator.GetInstance<IUnityContainer>().CreateChildContainer().Resolve<IServiceLocator>();
+      ServiceLocator = serviceLocator.GetInstance<IUnityContainer>().CreateChildContainer().AddNewExtension<ReaderWriterLockExtension>().Resolve<IServiceLocator>();
       Name = scopeName;
 
       serviceLocator.GetInstance<ServiceScopeManager>().RegisterServiceLocator(this);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Practices.ServiceLocation;
-using Daltetec.Framework.Shared.Core.System;
 
 namespace Daltetec.Framework.Shared.Core.SharedFunctions
 {
