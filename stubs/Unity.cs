@@ -145,7 +145,7 @@ namespace Microsoft.Practices.Unity
     {
         public static IUnityContainer RegisterType<T>(this IUnityContainer container, LifetimeManager lifetimeManager, params InjectionMember[] injectionMembers)
         {
-            return container.RegisterType(typeof(T), null, null, lifetimeManager, injectionMembers);
+            return container.RegisterType(typeof(T), typeof(T), null, lifetimeManager, injectionMembers);
         }
 
         public static IUnityContainer RegisterType<TFrom, TTo>(this IUnityContainer container, LifetimeManager lifetimeManager, params InjectionMember[] injectionMembers) where TTo : TFrom

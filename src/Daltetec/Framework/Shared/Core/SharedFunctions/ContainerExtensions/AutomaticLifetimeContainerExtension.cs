@@ -32,7 +32,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions.ContainerExtensions
                 {
                     return;
                 }
-                context.Container.RegisterType(context.Type, null, context.Name, CreateLifetimeManager(attribute.LifetimePolicy));
+                context.Container.RegisterType(context.Type, context.Type, context.Name, CreateLifetimeManager(attribute.LifetimePolicy));
                 context.Existing = context.Container.Resolve(context.Type, context.Name);
                 context.BuildComplete = true;
             }
