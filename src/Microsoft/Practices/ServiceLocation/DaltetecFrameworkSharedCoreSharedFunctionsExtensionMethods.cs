@@ -319,14 +319,14 @@ namespace Microsoft.Practices.ServiceLocation
 
         public static LifetimePolicy GetLifetimePolicy<T>(this IServiceLocator serviceLocator, string name)
         {
-            // Matches types by GUID and requires an exact name (null for the default). First
+            // Matches the registered type and requires an exact name (null for the default). First
             // throws InvalidOperationException when there is no such registration.
-            ContainerRegistration containerRegistration = serviceLocator.GetInstance<IUnityContainer>().Registrations.First(r => r.RegisteredType.GUID == typeof(T).GUID && r.Name == name);
+            ContainerRegistration containerRegistration = serviceLocator.GetInstance<IUnityContainer>().Registrations.First(r => r.RegisteredType == typeof(T) && r.Name == name);
             return GetLifetimePolicy(containerRegistration.LifetimeManagerType);
         }
         public static Type GetMappedType(this IServiceLocator serviceLocator, Type serviceInterface)
         {
-            ContainerRegistration containerRegistration = serviceLocator.GetInstance<IUnityContainer>().Registrations.First(r => r.RegisteredType.GUID == serviceInterface.GUID);
+            ContainerRegistration containerRegistration = serviceLocator.GetInstance<IUnityContainer>().Registrations.First(r => r.RegisteredType == serviceInterface);
             // When a type is registered under itself (for example via RegisterInstance), the
             // stored value's runtime type is reported instead. GetValue returns null if nothing
             // has been created yet, and then GetType throws.
