@@ -48,6 +48,10 @@ namespace SharedFunctions.Tests
         private static readonly Lazy<RecordingListener> _Listener = new Lazy<RecordingListener>(() =>
         {
             var listener = new RecordingListener();
+            if (System.Reflection.Assembly.GetEntryAssembly() == null)
+            {
+                AppDomain.CurrentDomain.ExecuteAssembly(typeof(TestProgram).Assembly.Location);
+            }
             TestThread.Run(() =>
             {
                 var bootstrapper = new TestBootstrapper();
@@ -61,7 +65,8 @@ namespace SharedFunctions.Tests
 
         /// <summary>
         /// Runs one bootstrap before the first test, so that LoggingHelper has its logger and the
-        /// "General" log source a listener that records every line.
+        /// "General" log source a listener that records every line; the test program is made the
+        /// entry assembly of the test domain first.
         /// </summary>
         public static RecordingListener Log
         {

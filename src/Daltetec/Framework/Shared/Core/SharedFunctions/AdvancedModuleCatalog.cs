@@ -85,20 +85,9 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
           var module_info_list = new List<ModuleInfo>();
 
           bool ckeck_1 = Directory.Exists(folder_1);
-          if (ckeck_1)
-          {
-            var files_1 = new List<string>(Directory.EnumerateFiles(folder_1, "*.*").Where(file => file.ToLower().EndsWith("dll") || file.ToLower().EndsWith("exe")));// ohne Subdir.
-            if (files_1.Count > 0)
-              loader.LoadAssemblies(files_1);
-          }
-
           bool ckeck_2 = Directory.Exists(folder_2);
-          if (ckeck_2)
-          {
-            var files_2 = new List<string>(Directory.EnumerateFiles(folder_2, "*.*").Where(file => file.ToLower().EndsWith("dll") || file.ToLower().EndsWith("exe")));// ohne Subdir.
-            if (files_2.Count > 0)
-              loader.LoadAssemblies(files_2);
-          }
+          // The loader knows the application's loaded assemblies before the folders are searched.
+          loader.LoadAssemblies(loadedAssemblies);
           if (ckeck_1)
             module_info_list.AddRange(loader.GetExtendedModuleInfo(folder_1));
           if (ckeck_2)
@@ -192,7 +181,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
           foreach (CustomAttributeTypedArgument arg in cad.ConstructorArguments)
           {
-            if (typeof(ModuleServiceKind).GUID == arg.ArgumentType.GUID)
+            if (typeof(ModuleServiceKind).FullName == arg.ArgumentType.FullName)
             {
               talkServiceContract.Kind = (ModuleServiceKind)arg.Value;
             }

@@ -60,7 +60,12 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             AssemblyFullNameFound = assemblyFullNameFound;
         }
 
-        protected DaltetecIncompatibleAssemblyException(SerializationInfo info, StreamingContext context) : base(info, context){}
+        protected DaltetecIncompatibleAssemblyException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+            AssemblyName = info.GetString("AssemblyName");
+            AssemblyFullNameReference = info.GetString("AssemblyFullNameReference");
+            AssemblyFullNameFound = info.GetString("AssemblyFullNameFound");
+        }
 
         public DaltetecIncompatibleAssemblyException(string assemblyName, string assemblyFullNameReference, string assemblyFullNameFound, Exception inner)
             : base(CreateMessage(assemblyName, assemblyFullNameReference, assemblyFullNameFound), inner)

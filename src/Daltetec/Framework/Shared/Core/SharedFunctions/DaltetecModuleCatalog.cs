@@ -162,9 +162,9 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
                     var         module = new ModuleServiceContractInfo();
                     foreach (var argument in customAttributeData.ConstructorArguments)
                     {
-                        // Each argument is told apart by its type GUID. Every argument that is not
+                        // Each argument is told apart by its type name. Every argument that is not
                         // a ModuleServiceKind is taken to be the service interface Type.
-                        if (typeof(ModuleServiceKind).GUID == argument.ArgumentType.GUID)
+                        if (typeof(ModuleServiceKind).FullName == argument.ArgumentType.FullName)
                         {
                             module.Kind = (ModuleServiceKind)argument.Value;
                         }

@@ -1,0 +1,7 @@
+namespace TestModules.Legacy
+{
+    public class LegacyType
+    {
+        public System.Uri Address { get; set; }
+    }
+}
