@@ -99,53 +99,59 @@ namespace SharedFunctions.Tests
         [Fact]
         public void EventbasedAsyncPatternRunsWorkAndReportsProgressAndCompletion()
         {
-            var doubler = new Doubler();
-            var progress = new ConcurrentQueue<string>();
-            var completed = new BlockingCollection<AsyncCompletedEventArgs<int>>();
-            doubler.ProgressChanged += (s, e) => progress.Enqueue("plain " + e.ProgressPercentage);
-            doubler.ProgressChangedWithMessage += (s, e) => progress.Enqueue(e.Message + " " + e.ProgressPercentage);
-            doubler.Completed += (s, e) => completed.Add(e);
+            TestThread.Run(() =>
+            {
+                var doubler = new Doubler();
+                var progress = new ConcurrentQueue<string>();
+                var completed = new BlockingCollection<AsyncCompletedEventArgs<int>>();
+                doubler.ProgressChanged += (s, e) => progress.Enqueue("plain " + e.ProgressPercentage);
+                doubler.ProgressChangedWithMessage += (s, e) => progress.Enqueue(e.Message + " " + e.ProgressPercentage);
+                doubler.Completed += (s, e) => completed.Add(e);
 
-            Assert.Equal(8, doubler.Double(4));
-            Assert.Equal(new[] { "plain 50", "half 50" }, progress);
-            Assert.Equal(8, completed.Take().Result);
+                Assert.Equal(8, doubler.Double(4));
+                Assert.Equal(new[] { "plain 50", "half 50" }, progress);
+                Assert.Equal(8, completed.Take(new CancellationTokenSource(5000).Token).Result);
 
-            doubler.DoubleAsync("first", 5);
-            var first = completed.Take();
-            Assert.Equal("first", first.UserState);
-            Assert.Equal(10, first.Result);
-            Assert.True(SpinWait.SpinUntil(() => progress.Count == 4, 5000));
+                doubler.DoubleAsync("first", 5);
+                var first = completed.Take(new CancellationTokenSource(5000).Token);
+                Assert.Equal("first", first.UserState);
+                Assert.Equal(10, first.Result);
+                Assert.True(SpinWait.SpinUntil(() => progress.Count == 4, 5000));
 
-            doubler.DoubleAsync("failing", -1);
-            var failing = completed.Take();
-            Assert.IsType<ArgumentOutOfRangeException>(failing.Error);
-            Assert.IsType<ArgumentOutOfRangeException>(Assert.Throws<System.Reflection.TargetInvocationException>(() => failing.Result).InnerException);
+                doubler.DoubleAsync("failing", -1);
+                var failing = completed.Take(new CancellationTokenSource(5000).Token);
+                Assert.IsType<ArgumentOutOfRangeException>(failing.Error);
+                Assert.IsType<ArgumentOutOfRangeException>(Assert.Throws<System.Reflection.TargetInvocationException>(() => failing.Result).InnerException);
 
-            doubler.Gate.Reset();
-            doubler.DoubleAsync("slow", 1);
-            Assert.Throws<ArgumentException>(() => doubler.DoubleAsync("slow", 1));
-            doubler.CancelAsync("slow");
-            doubler.Gate.Set();
-            Assert.True(completed.Take().Cancelled);
+                doubler.Gate.Reset();
+                doubler.DoubleAsync("slow", 1);
+                Assert.Throws<ArgumentException>(() => doubler.DoubleAsync("slow", 1));
+                doubler.CancelAsync("slow");
+                doubler.Gate.Set();
+                Assert.True(completed.Take(new CancellationTokenSource(5000).Token).Cancelled);
+            });
         }
 
         [Fact]
         public void SimpleEventbasedAsyncPatternBlocksOrCompletesLater()
         {
-            new SimpleWorker(null).Run();
-            var failure = new FormatException();
-            Assert.Same(failure, Assert.Throws<FormatException>(() => new SimpleWorker(failure).Run()));
+            TestThread.Run(() =>
+            {
+                new SimpleWorker(null).Run();
+                var failure = new FormatException();
+                Assert.Same(failure, Assert.Throws<FormatException>(() => new SimpleWorker(failure).Run()));
 
-            var worker = new SimpleWorker(null);
-            var progress = new BlockingCollection<int>();
-            var completed = new BlockingCollection<AsyncCompletedEventArgs>();
-            worker.ProgressChanged += (s, e) => progress.Add(e.ProgressPercentage);
-            worker.Completed += (s, e) => completed.Add(e);
-            worker.RunAsync("state");
-            var done = completed.Take();
-            Assert.Equal("state", done.UserState);
-            Assert.Null(done.Error);
-            Assert.Equal(30, progress.Take());
+                var worker = new SimpleWorker(null);
+                var progress = new BlockingCollection<int>();
+                var completed = new BlockingCollection<AsyncCompletedEventArgs>();
+                worker.ProgressChanged += (s, e) => progress.Add(e.ProgressPercentage);
+                worker.Completed += (s, e) => completed.Add(e);
+                worker.RunAsync("state");
+                var done = completed.Take(new CancellationTokenSource(5000).Token);
+                Assert.Equal("state", done.UserState);
+                Assert.Null(done.Error);
+                Assert.Equal(30, progress.Take(new CancellationTokenSource(5000).Token));
+            });
         }
 
         [Fact]

@@ -19,9 +19,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         public static string Hash2String(byte[] hash)
         {
             StringBuilder builder = new StringBuilder(hash.Length);
-            // The bound stops at Length - 1, so the last hash byte is not printed. A 20-byte hash
-            // gives 38 hex characters, not 40.
-            for (int i = 0; i < hash.Length - 1; i++)
+            for (int i = 0; i < hash.Length; i++)
             {
                 builder.Append(hash[i].ToString("x2", CultureInfo.InvariantCulture));
             }
