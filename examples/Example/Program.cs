@@ -34,7 +34,13 @@ namespace Example
         {
             var teardown = Run();
             Console.WriteLine("Teardown finished: " + teardown.Wait(10000));
-            Console.WriteLine("Cleaned up: " + ServiceLocatorFactory.ValidateIsCleanedUp());
+            // Checked on a thread of its own, polling until the teardown thread has finished: Mono
+            // scans stacks conservatively, and this thread's stack may still hold what Run used.
+            var cleanedUp = false;
+            var checker = new Thread(() => cleanedUp = SpinWait.SpinUntil(ServiceLocatorFactory.ValidateIsCleanedUp, 5000));
+            checker.Start();
+            checker.Join();
+            Console.WriteLine("Cleaned up: " + cleanedUp);
         }
 
         private static ManualResetEventSlim Run()
