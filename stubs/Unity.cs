@@ -71,7 +71,16 @@ namespace Microsoft.Practices.Unity
 
         public IUnityContainer RegisterInstance(Type t, string name, object instance, LifetimeManager lifetime)
         {
-            _Inner.RegisterInstance(t, name, instance, (global::Unity.Lifetime.IInstanceLifetimeManager)lifetime.Inner);
+            var instanceLifetime = lifetime.Inner as global::Unity.Lifetime.IInstanceLifetimeManager;
+            if (instanceLifetime != null)
+            {
+                _Inner.RegisterInstance(t, name, instance, instanceLifetime);
+            }
+            else
+            {
+                // Unity 5 keeps a hierarchical lifetime for factories only: the factory hands out the instance.
+                _Inner.RegisterFactory(t, name, (c, type, n) => instance, (global::Unity.Lifetime.IFactoryLifetimeManager)lifetime.Inner);
+            }
             return this;
         }
 

@@ -216,6 +216,9 @@ namespace SharedFunctions.Tests
                 Assert.Equal(LifetimePolicy.Hierarchical, parent.GetLifetimePolicy<DisposableService>(null));
                 Assert.Equal(typeof(Greeter), parent.GetMappedType(typeof(IGreeter)));
                 Assert.Throws<ArgumentException>(() => parent.RegisterInstance(new Greeter(), LifetimePolicy.Transient));
+                var shared = new Greeter();
+                parent.RegisterInstance("shared", shared, LifetimePolicy.Hierarchical);
+                Assert.Same(shared, child.GetInstance<Greeter>("shared"));
                 Assert.Throws<ArgumentException>(() => parent.RegisterType<IGreeter, Greeter>(LifetimePolicy.None));
 
                 Assert.Same(child.GetInstance<AssemblyLookupService>(), child.GetInstance<AssemblyLookupService>());
