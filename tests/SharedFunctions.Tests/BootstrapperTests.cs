@@ -85,6 +85,7 @@ namespace SharedFunctions.Tests
                 Assert.NotNull(container.Configure<UnityBootstrapperExtension>());
                 Assert.NotNull(container.Configure<EnterpriseLibraryCoreExtension>());
                 Assert.Equal("Allgemeines", locator.GetInstance<ILocalizedResourceProvider>().GetString("Caption_General", typeof(ExceptionStringTable).FullName));
+                Assert.Equal("LoggerImpl", locator.GetInstance<ILogger>().GetType().Name);
                 Assert.Same(locator.GetInstance<ILogger>(), locator.GetInstance<ILogger>());
                 Assert.Same(LoggingHelper.LoggerFacade, locator.GetInstance<ILoggerFacade>());
                 Assert.IsType<AdvancedModuleInitializer>(locator.GetInstance<IModuleInitializer>());
