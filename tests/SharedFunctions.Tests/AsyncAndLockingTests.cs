@@ -52,15 +52,17 @@ namespace SharedFunctions.Tests
     internal class SimpleWorker : SimpleEventbasedAsyncPatternBase
     {
         public readonly Action<object> Work;
+        public Exception Failure;
 
         public SimpleWorker(Exception failure)
         {
+            Failure = failure;
             Work = userState =>
             {
                 PostProgress(userState, 30);
-                if (failure != null)
+                if (Failure != null)
                 {
-                    throw failure;
+                    throw Failure;
                 }
             };
         }
@@ -122,6 +124,8 @@ namespace SharedFunctions.Tests
                 var failing = completed.Take(new CancellationTokenSource(5000).Token);
                 Assert.IsType<ArgumentOutOfRangeException>(failing.Error);
                 Assert.IsType<ArgumentOutOfRangeException>(Assert.Throws<System.Reflection.TargetInvocationException>(() => failing.Result).InnerException);
+                doubler.DoubleAsync("failing", 3);
+                Assert.Equal(6, completed.Take(new CancellationTokenSource(5000).Token).Result);
 
                 doubler.Gate.Reset();
                 doubler.DoubleAsync("slow", 1);
@@ -151,6 +155,13 @@ namespace SharedFunctions.Tests
                 Assert.Equal("state", done.UserState);
                 Assert.Null(done.Error);
                 Assert.Equal(30, progress.Take(new CancellationTokenSource(5000).Token));
+
+                worker.Failure = failure;
+                worker.RunAsync("state");
+                Assert.Same(failure, completed.Take(new CancellationTokenSource(5000).Token).Error);
+                worker.Failure = null;
+                worker.RunAsync("state");
+                Assert.Null(completed.Take(new CancellationTokenSource(5000).Token).Error);
             });
         }
 
@@ -174,6 +185,18 @@ namespace SharedFunctions.Tests
                     lockManager.Read(() => { ran++; });
                     lockManager.Write(() => { ran++; });
                     Assert.Equal(2, ran);
+                });
+
+                TestThread.Run(() =>
+                {
+                    var withoutDispatcher = new ServiceScope();
+                    var synchronous = new LockManager(withoutDispatcher.ServiceLocator);
+                    synchronous.Read(() => 3, r => followUp = r);
+                    Assert.Equal(3, followUp);
+                    synchronous.Write(() => 4, r => followUp = r);
+                    Assert.Equal(4, followUp);
+                    synchronous.Dispose();
+                    withoutDispatcher.Dispose();
                 });
 
                 var onDispatcher = new BlockingCollection<string>();

@@ -140,13 +140,12 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
                 {
                     _UserStateToEventContainer.Add(asyncOperation.UserSuppliedState, _CallbackToEventContainer[doWorkCallback]);
                     result = doWorkCallback(asyncOperation.UserSuppliedState, args);
-                    // Not reached when the callback throws, so the container entry stays behind
-                    // for that userState.
                     _UserStateToEventContainer.Remove(asyncOperation.UserSuppliedState);
                 }
                 catch (Exception ex)
                 {
                     exception = ex;
+                    _UserStateToEventContainer.Remove(asyncOperation.UserSuppliedState);
                 }
             }
             // Cancellation is read again after the work, so a cancel during the run marks the

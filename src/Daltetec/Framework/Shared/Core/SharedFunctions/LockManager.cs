@@ -60,7 +60,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
             // Locked work moves to the thread pool to keep the UI responsive; the await resumes on
             // the captured context, so the follow-up runs on the UI thread.
-            if (dispatcher.CheckAccess())
+            if (dispatcher != null && dispatcher.CheckAccess())
             {
                 ret = await Task.Run(() => ModifyInternal(mode, writeFunc));
             }

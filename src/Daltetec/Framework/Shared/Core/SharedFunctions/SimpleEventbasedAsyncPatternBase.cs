@@ -201,7 +201,6 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
           // Add throws if the state is already mapped. That exception is caught here and reported
           // as the task's error.
           _UserStateToEventContainer.Add(asyncOperation.UserSuppliedState, _ActionToEventContainer[action]);
-          // If the action throws, its user-state entry is not removed.
           action(asyncOperation.UserSuppliedState);
           _UserStateToEventContainer.Remove(asyncOperation.UserSuppliedState);
         }
@@ -209,6 +208,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         {
           //wrap the exception so that its available in the completion
           e = ex;
+          _UserStateToEventContainer.Remove(asyncOperation.UserSuppliedState);
         }
       }
 
