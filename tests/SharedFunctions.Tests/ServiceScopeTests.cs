@@ -245,6 +245,7 @@ namespace SharedFunctions.Tests
                 Assert.Same(Thread.CurrentThread, locator.GetThread());
                 Assert.Null(locator.GetDispatcher());
                 locator.VerifyAccess();
+                Assert.True(locator.CheckAccess());
 
                 var dispatcher = Dispatcher.CurrentDispatcher;
                 Assert.Same(dispatcher, locator.GetDispatcher());

@@ -95,9 +95,7 @@ namespace Microsoft.Practices.ServiceLocation
         [DebuggerStepThrough]
         public static bool CheckAccess(this IServiceLocator serviceLocator)
         {
-            // Unlike VerifyAccess, this does not guard against null. It throws
-            // NullReferenceException when the container's thread has no Dispatcher.
-            return serviceLocator.GetDispatcher().CheckAccess();
+            return serviceLocator.GetDispatcher()?.CheckAccess() ?? true;
         }
 
         /// <summary>
