@@ -14,6 +14,7 @@ namespace SharedFunctions.Tests
     internal class Doubler : EventbasedAsyncPatternBase
     {
         public readonly ManualResetEventSlim Gate = new ManualResetEventSlim(true);
+        public object LastUserState;
 
         public event AsyncCompletedEventHandler<int> Completed
         {
@@ -37,8 +38,11 @@ namespace SharedFunctions.Tests
 
         public void DoubleAsync(object userState, int value) => ExecuteAsync<int>(userState, Work, value);
 
+        public bool Tracks(object userState) => !TaskCanceled(userState);
+
         private int Work(object userState, object[] args)
         {
+            LastUserState = userState;
             PostProgress(userState, 50, "half");
             Gate.Wait();
             if ((int)args[0] < 0)
@@ -84,6 +88,16 @@ namespace SharedFunctions.Tests
         public void RunAsync(object userState) => ExecuteAsync(userState, Work);
     }
 
+    /// <summary>
+    /// The context of a thread that is blocked: what is posted to it never runs.
+    /// </summary>
+    internal class BlockedContext : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object state)
+        {
+        }
+    }
+
     internal class TestToken : GenericOperationToken<TestToken>
     {
         public TestToken(Action<TestToken> create, Action<TestToken> dispose) : base(create, dispose)
@@ -111,6 +125,7 @@ namespace SharedFunctions.Tests
                 doubler.Completed += (s, e) => completed.Add(e);
 
                 Assert.Equal(8, doubler.Double(4));
+                Assert.False(doubler.Tracks(doubler.LastUserState));
                 Assert.Equal(new[] { "plain 50", "half 50" }, progress);
                 Assert.Equal(8, completed.Take(new CancellationTokenSource(5000).Token).Result);
 
@@ -142,6 +157,13 @@ namespace SharedFunctions.Tests
             TestThread.Run(() =>
             {
                 new SimpleWorker(null).Run();
+                var onBlockedContext = new Thread(() =>
+                {
+                    SynchronizationContext.SetSynchronizationContext(new BlockedContext());
+                    new SimpleWorker(null).Run();
+                }) { IsBackground = true };
+                onBlockedContext.Start();
+                Assert.True(onBlockedContext.Join(5000));
                 var failure = new FormatException();
                 Assert.Same(failure, Assert.Throws<FormatException>(() => new SimpleWorker(failure).Run()));
 
@@ -195,6 +217,7 @@ namespace SharedFunctions.Tests
                     Assert.Equal(3, followUp);
                     synchronous.Write(() => 4, r => followUp = r);
                     Assert.Equal(4, followUp);
+                    Assert.Throws<FormatException>(() => synchronous.Write<int>(() => throw new FormatException()));
                     synchronous.Dispose();
                     withoutDispatcher.Dispose();
                 });

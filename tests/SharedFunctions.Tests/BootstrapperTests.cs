@@ -108,6 +108,25 @@ namespace SharedFunctions.Tests
                 bootstrapper.Shutdown();
             });
             Assert.True(TestEnvironment.WaitCleanedUp());
+
+            var sources = Microsoft.Practices.EnterpriseLibrary.Logging.Logger.Writer.TraceSources;
+            var general = sources["General"];
+            sources.Remove("General");
+            try
+            {
+                TestThread.Run(() =>
+                {
+                    var withoutGeneral = new TestBootstrapper();
+                    withoutGeneral.AddTraceListener(new RecordingListener());
+                    withoutGeneral.Run(true);
+                    withoutGeneral.Shutdown();
+                });
+            }
+            finally
+            {
+                sources.Add("General", general);
+            }
+            Assert.True(TestEnvironment.WaitCleanedUp());
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using Daltetec.Framework.Shared.Core.SharedFunctions;
 using Daltetec.Framework.Shared.Core.SharedFunctions.ContainerExtensions;
 using Microsoft.Practices.ServiceLocation;
@@ -138,6 +139,12 @@ namespace SharedFunctions.Tests
                 cmc.CompleteLoading = false;
                 manager.Enabled = true;
                 Assert.False(cmc.Try());
+                var waiter = Task.Run(() => cmc.Wait());
+                Assert.False(waiter.Wait(200));
+                manager.Enabled = false;
+                Assert.True(waiter.Wait(5000));
+                Assert.False(waiter.Result);
+                manager.Enabled = true;
                 cmc.Complete();
                 Assert.True(cmc.Try());
 
@@ -149,7 +156,7 @@ namespace SharedFunctions.Tests
                 ambient.Dispose();
                 Assert.True(disabled.Wait(5000));
                 Assert.False(manager.Enabled);
-                Assert.Equal(new[] { "on LowCmc", "on HighCmc", "off LowCmc" }, TestCacheManager.Calls);
+                Assert.Equal(new[] { "on LowCmc", "off LowCmc", "on LowCmc", "on HighCmc", "off LowCmc" }, TestCacheManager.Calls);
             });
             Assert.True(TestEnvironment.WaitCleanedUp());
         }

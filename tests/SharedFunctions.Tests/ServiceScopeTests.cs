@@ -176,6 +176,7 @@ namespace SharedFunctions.Tests
                 Assert.False(ambientDisposed.Wait(500));
 
                 scope.Dispose();
+                scope.Dispose();
                 Assert.True(SpinWait.SpinUntil(() => { lock (events) { return events.Contains("Disposing"); } }, 5000));
                 Assert.True(SpinWait.SpinUntil(() => { try { teardown.WaitFor(Task.FromResult(0)); return false; } catch (InvalidOperationException) { return true; } }, 5000));
                 Assert.Null(manager.GetScope(locator));
@@ -215,6 +216,8 @@ namespace SharedFunctions.Tests
                 Assert.Equal(LifetimePolicy.Transient, parent.GetLifetimePolicy<IGreeter>("named"));
                 Assert.Equal(LifetimePolicy.Hierarchical, parent.GetLifetimePolicy<DisposableService>(null));
                 Assert.Equal(typeof(Greeter), parent.GetMappedType(typeof(IGreeter)));
+                parent.RegisterType<Greeter, Greeter>();
+                Assert.Equal(typeof(Greeter), parent.GetMappedType(typeof(Greeter)));
                 Assert.Throws<ArgumentException>(() => parent.RegisterInstance(new Greeter(), LifetimePolicy.Transient));
                 var shared = new Greeter();
                 parent.RegisterInstance("shared", shared, LifetimePolicy.Hierarchical);

@@ -35,6 +35,7 @@ namespace SharedFunctions.Tests
     public interface ITestService
     {
         [OperationContract]
+        [ProgressDataContractFormat]
         Poco Echo(Poco poco);
     }
 
@@ -88,7 +89,8 @@ namespace SharedFunctions.Tests
                 Assert.Equal(_Data, File.ReadAllBytes(target));
 
                 var abc = Encoding.ASCII.GetBytes("abc");
-                Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", HashHelper.CopyHashed(new MemoryStream(abc), 3, new MemoryStream(), SHA1.Create(), new byte[2]).Value);
+                Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", HashHelper.CopyHashed(new MemoryStream(abc), 3, target, SHA1.Create(), new byte[2]).Value);
+                Assert.Equal(abc, File.ReadAllBytes(target));
                 Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", HashHelper.CopyHashed(new MemoryStream(abc), 3, new MemoryStream(), SHA256.Create(), new byte[64]).Value);
             }
             finally
@@ -112,7 +114,6 @@ namespace SharedFunctions.Tests
                 var output = new MemoryStream();
                 HashHelper.Copy(source, output, buffer);
                 Assert.Equal(_Data, output.ToArray());
-                File.Delete(target);
                 HashHelper.Copy(new MemoryStream(_Data), 100, target, buffer);
                 Assert.Equal(_Data.Take(100), File.ReadAllBytes(target));
                 output = new MemoryStream();
@@ -124,6 +125,50 @@ namespace SharedFunctions.Tests
                 File.Delete(source);
                 File.Delete(target);
             }
+        }
+
+        [Fact]
+        public void CopyingStopsAtTheEndOfTheInputAndCountsPastTwoGigabytes()
+        {
+            var buffer = new byte[HashHelper._FILE_BUFFER_SIZE];
+            Assert.True(Task.Run(() => Assert.Throws<EndOfStreamException>(() => HashHelper.Copy(new MemoryStream(_Data), _Data.Length + 1, new MemoryStream(), buffer))).Wait(5000));
+            Assert.True(Task.Run(() => Assert.Throws<EndOfStreamException>(() => HashHelper.CopyHashed(new MemoryStream(_Data), _Data.Length + 1, new MemoryStream(), SHA1.Create(), buffer))).Wait(5000));
+            var length = int.MaxValue + 100000L;
+            var input = new UnfilledStream(length);
+            Assert.True(Task.Run(() => HashHelper.Copy(input, length, Stream.Null, buffer)).Wait(30000));
+            Assert.Equal(length, input.Position);
+        }
+
+        /// <summary>
+        /// A read-only stream of the given length whose reads hand back as many bytes as asked,
+        /// without filling the buffer.
+        /// </summary>
+        private class UnfilledStream : Stream
+        {
+            private readonly long _Length;
+            private long _Position;
+
+            public UnfilledStream(long length)
+            {
+                _Length = length;
+            }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                var read = (int)Math.Min(count, _Length - _Position);
+                _Position += read;
+                return read;
+            }
+
+            public override bool CanRead => true;
+            public override bool CanSeek => false;
+            public override bool CanWrite => false;
+            public override long Length => _Length;
+            public override long Position { get => _Position; set => throw new NotSupportedException(); }
+            public override void Flush() => throw new NotSupportedException();
+            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+            public override void SetLength(long value) => throw new NotSupportedException();
+            public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException();
         }
     }
 
@@ -149,7 +194,7 @@ namespace SharedFunctions.Tests
         public void ProgressDataContractFormatReplacesTheSerializerBehaviourOnBothSides()
         {
             var operation = ContractDescription.GetContract(typeof(ITestService)).Operations.Single();
-            var attribute = new ProgressDataContractFormatAttribute();
+            var attribute = operation.Behaviors.Find<ProgressDataContractFormatAttribute>();
             attribute.ApplyClientBehavior(operation, null);
             attribute.ApplyDispatchBehavior(operation, null);
             var behavior = Assert.IsType<ProgressDataContractSerializerOperationBehavior>(operation.Behaviors.Find<DataContractSerializerOperationBehavior>());

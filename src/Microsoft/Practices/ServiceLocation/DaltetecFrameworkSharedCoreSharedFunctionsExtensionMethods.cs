@@ -327,9 +327,9 @@ namespace Microsoft.Practices.ServiceLocation
             ContainerRegistration containerRegistration = serviceLocator.GetInstance<IUnityContainer>().Registrations.First(r => r.RegisteredType == serviceInterface);
             // When a type is registered under itself (for example via RegisterInstance), the
             // stored value's runtime type is reported instead. GetValue returns null if nothing
-            // has been created yet, and then GetType throws.
+            // has been created yet, and then the registered type is reported.
             Type mappedType = containerRegistration.MappedToType == containerRegistration.RegisteredType
-                                  ? containerRegistration.LifetimeManager.GetValue().GetType()
+                                  ? containerRegistration.LifetimeManager.GetValue()?.GetType() ?? containerRegistration.MappedToType
                                   : containerRegistration.MappedToType;
             return mappedType;
         }

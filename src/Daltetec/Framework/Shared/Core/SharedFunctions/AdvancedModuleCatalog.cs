@@ -323,6 +323,10 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
           {
             //if an assembly file cannot be found then ignore it an move onto the next one.
           }
+          catch (FileLoadException)
+          {
+            //an assembly of the same identity is already loaded from another location.
+          }
         }
       }
       /*******************************************************************/

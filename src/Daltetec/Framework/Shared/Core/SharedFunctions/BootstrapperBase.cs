@@ -33,7 +33,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         private ServiceScope _ServiceLocatorToken;
         public IServiceLocator ServiceLocator
         {
-            get { return _ServiceLocatorToken.ServiceLocator; }
+            get { return _ServiceLocatorToken?.ServiceLocator; }
         }
 
         protected BootstrapperBase() : base()
@@ -176,10 +176,10 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
                 Logger,
                 ContainerExtensions.LifetimePolicy.ContainerControlled);
 
-            // If no "General" source is configured, logSource stays null and any queued listener
-            // fails. Listeners added after this point are never attached.
+            // If no "General" source is configured, the listeners are not attached. Listeners added
+            // after this point are never attached.
             Microsoft.Practices.EnterpriseLibrary.Logging.Logger.Writer.TraceSources.TryGetValue("General", out var logSource);
-            _AdditionalTraceListener.AllExecute(listener => logSource.Listeners.Add(listener));
+            _AdditionalTraceListener.AllExecute(listener => logSource?.Listeners.Add(listener));
 
             LoggingHelper.Write(TraceEventType.Verbose, "Logger created.");
             LoggerCreated.SafeInvoke(this, EventArgs.Empty);

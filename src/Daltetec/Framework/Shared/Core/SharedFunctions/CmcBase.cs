@@ -72,6 +72,8 @@ public abstract class CmcBase<TService> : IContainerInitialized, IDisposable
       this._IsCacheEnabled = false;
       this.OnCacheDisabled();
       this._IsCacheLoading = false;
+      // Waiters of a load that is still pending wake up and see the cache disabled.
+      this._CacheLoadingFinished!.Set();
     }
   }
 

@@ -134,12 +134,14 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         {
             var prio = GetPrio(sender);
 
-            // The registration is added without taking _Lock.
-            _CacheActions.Add(Tuple.Create(prio, new WeakReference(cacheAction.Target), cacheAction.Method));
+            lock (_Lock)
+            {
+                _CacheActions.Add(Tuple.Create(prio, new WeakReference(cacheAction.Target), cacheAction.Method));
 
-            // The new subscriber is called at once with the current state, so it starts in step
-            // with the manager.
-            cacheAction.Invoke(IsCacheEnabled);
+                // The new subscriber is called at once with the current state, so it starts in step
+                // with the manager.
+                cacheAction.Invoke(IsCacheEnabled);
+            }
         }
 
         private void ExecuteCacheActions(bool isEnabled)

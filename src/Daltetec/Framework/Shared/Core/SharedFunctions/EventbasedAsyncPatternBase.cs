@@ -26,23 +26,32 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             Exception exception = null;
             EventContainer<T> eventContainer = null;
 
-            if (_CallbackToEventContainer.Contains(doWorkCallback)) eventContainer = (EventContainer<T>)_CallbackToEventContainer[doWorkCallback];
+            lock (_UserStateToAsyncOperation.SyncRoot)
+                if (_CallbackToEventContainer.Contains(doWorkCallback)) eventContainer = (EventContainer<T>)_CallbackToEventContainer[doWorkCallback];
             try
             {
                 // The _Synchronous marker lets Post run actions inline on the calling thread
                 // instead of going through an AsyncOperation.
-                _UserStateToAsyncOperation.Add(userState, _Synchronous);
-                _UserStateToEventContainer.Add(userState, eventContainer);
+                lock (_UserStateToAsyncOperation.SyncRoot)
+                {
+                    _UserStateToAsyncOperation.Add(userState, _Synchronous);
+                    _UserStateToEventContainer.Add(userState, eventContainer);
+                }
                 result = doWorkCallback(userState, args);
             }
             catch (Exception ex)
             {
                 exception = ex;
                 result = default(T);
-                // Entries are only removed on failure. After a successful run they stay in both
-                // dictionaries.
-                _UserStateToAsyncOperation.Remove(userState);
-                _UserStateToEventContainer.Remove(userState);
+            }
+            finally
+            {
+                // Entries are removed after the run, whether it succeeded or failed.
+                lock (_UserStateToAsyncOperation.SyncRoot)
+                {
+                    _UserStateToAsyncOperation.Remove(userState);
+                    _UserStateToEventContainer.Remove(userState);
+                }
             }
             if (eventContainer != null)
                 eventContainer.OnCompleted(new AsyncCompletedEventArgs<T>(result, exception, false, userState));
@@ -76,7 +85,8 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         {
             // A missing key reads as null from HybridDictionary, so once CancelAsync or completion
             // has removed the entry, this returns true.
-            return _UserStateToAsyncOperation[userState] == null;
+            lock (_UserStateToAsyncOperation.SyncRoot)
+                return _UserStateToAsyncOperation[userState] == null;
         }
 
         protected bool Post<T>(object userState, Action<T> action, T arg)
@@ -103,7 +113,9 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
         protected bool PostProgress(object userState, int progressPercentage, string message)
         {
-            var eventContainer = (EventContainerBase)_UserStateToEventContainer[userState];
+            EventContainerBase eventContainer;
+            lock (_UserStateToAsyncOperation.SyncRoot)
+                eventContainer = (EventContainerBase)_UserStateToEventContainer[userState];
             // Without a container, nothing is posted and the return value only reports
             // cancellation.
             return (eventContainer != null) ? Post<ProgressChangedWithMessageEventArgs>(userState, eventContainer.OnProgressChanged, new ProgressChangedWithMessageEventArgs(message, progressPercentage, userState)) : TaskCanceled(userState);
@@ -116,11 +128,11 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         public virtual void CancelAsync(object userState)
         {
             //Get the task corresponding to the userState from the dictionary of userStates and remove it iff exists
-            var asyncOp = _UserStateToAsyncOperation[userState] as AsyncOperation;
-            //If the task exists, mark it as cancelled.            
-            if (asyncOp != null)
+            lock (_UserStateToAsyncOperation.SyncRoot)
             {
-                lock (_UserStateToAsyncOperation.SyncRoot)
+                var asyncOp = _UserStateToAsyncOperation[userState] as AsyncOperation;
+                //If the task exists, mark it as cancelled.            
+                if (asyncOp != null)
                 {
                     _UserStateToAsyncOperation.Remove(userState);
                 }
@@ -138,14 +150,17 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             {
                 try
                 {
-                    _UserStateToEventContainer.Add(asyncOperation.UserSuppliedState, _CallbackToEventContainer[doWorkCallback]);
+                    lock (_UserStateToAsyncOperation.SyncRoot)
+                        _UserStateToEventContainer.Add(asyncOperation.UserSuppliedState, _CallbackToEventContainer[doWorkCallback]);
                     result = doWorkCallback(asyncOperation.UserSuppliedState, args);
-                    _UserStateToEventContainer.Remove(asyncOperation.UserSuppliedState);
+                    lock (_UserStateToAsyncOperation.SyncRoot)
+                        _UserStateToEventContainer.Remove(asyncOperation.UserSuppliedState);
                 }
                 catch (Exception ex)
                 {
                     exception = ex;
-                    _UserStateToEventContainer.Remove(asyncOperation.UserSuppliedState);
+                    lock (_UserStateToAsyncOperation.SyncRoot)
+                        _UserStateToEventContainer.Remove(asyncOperation.UserSuppliedState);
                 }
             }
             // Cancellation is read again after the work, so a cancel during the run marks the
@@ -169,10 +184,11 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
             // End the task. The asyncOperation object is responsible 
             // for marshaling the call.
-            if (_CallbackToEventContainer != null && _CallbackToEventContainer.Contains(doWorkCallback))
-                asyncOperation.PostOperationCompleted(((EventContainer<T>)_CallbackToEventContainer[doWorkCallback]).OnCompleted, eventArgs);
-            else
-                asyncOperation.OperationCompleted();
+            lock (_UserStateToAsyncOperation.SyncRoot)
+                if (_CallbackToEventContainer != null && _CallbackToEventContainer.Contains(doWorkCallback))
+                    asyncOperation.PostOperationCompleted(((EventContainer<T>)_CallbackToEventContainer[doWorkCallback]).OnCompleted, eventArgs);
+                else
+                    asyncOperation.OperationCompleted();
 
             // Note that after the call to OperationCompleted, 
             // asyncOp is no longer usable, and any attempt to use it
@@ -205,36 +221,54 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
         protected void RegisterCompleted<T>(DoWorkCallback<T> doWorkCallback, AsyncCompletedEventHandler<T> value)
         {
-            // The container is created on first registration, so Register must come before
-            // Unregister for the same callback or the cast throws.
-            if (!_CallbackToEventContainer.Contains(doWorkCallback)) _CallbackToEventContainer.Add(doWorkCallback, new EventContainer<T>());
-            ((EventContainer<T>)_CallbackToEventContainer[doWorkCallback]).Completed += value;
+            lock (_UserStateToAsyncOperation.SyncRoot)
+            {
+                // The container is created on first registration, so Register must come before
+                // Unregister for the same callback or the cast throws.
+                if (!_CallbackToEventContainer.Contains(doWorkCallback)) _CallbackToEventContainer.Add(doWorkCallback, new EventContainer<T>());
+                ((EventContainer<T>)_CallbackToEventContainer[doWorkCallback]).Completed += value;
+            }
         }
         protected void UnregisterCompleted<T>(DoWorkCallback<T> doWorkCallback, AsyncCompletedEventHandler<T> value)
         {
-            ((EventContainer<T>)_CallbackToEventContainer[doWorkCallback]).Completed -= value;
+            lock (_UserStateToAsyncOperation.SyncRoot)
+            {
+                ((EventContainer<T>)_CallbackToEventContainer[doWorkCallback]).Completed -= value;
+            }
         }
 
         protected void RegisterProgressChanged<T>(DoWorkCallback<T> doWorkCallback, ProgressChangedWithMessageEventHandler value)
         {
-            // Built as EventContainer<T> so a later RegisterCompleted with the same callback can
-            // cast it.
-            if (!_CallbackToEventContainer.Contains(doWorkCallback)) _CallbackToEventContainer.Add(doWorkCallback, new EventContainer<T>());
-            ((EventContainerBase)_CallbackToEventContainer[doWorkCallback]).ProgressChangedWithMessage += value;
+            lock (_UserStateToAsyncOperation.SyncRoot)
+            {
+                // Built as EventContainer<T> so a later RegisterCompleted with the same callback can
+                // cast it.
+                if (!_CallbackToEventContainer.Contains(doWorkCallback)) _CallbackToEventContainer.Add(doWorkCallback, new EventContainer<T>());
+                ((EventContainerBase)_CallbackToEventContainer[doWorkCallback]).ProgressChangedWithMessage += value;
+            }
         }
         protected void UnregisterProgressChanged<T>(DoWorkCallback<T> doWorkCallback, ProgressChangedWithMessageEventHandler value)
         {
-            ((EventContainerBase)_CallbackToEventContainer[doWorkCallback]).ProgressChangedWithMessage -= value;
+            lock (_UserStateToAsyncOperation.SyncRoot)
+            {
+                ((EventContainerBase)_CallbackToEventContainer[doWorkCallback]).ProgressChangedWithMessage -= value;
+            }
         }
 
         protected void RegisterProgressChanged<T>(DoWorkCallback<T> doWorkCallback, ProgressChangedEventHandler value)
         {
-            if (!_CallbackToEventContainer.Contains(doWorkCallback)) _CallbackToEventContainer.Add(doWorkCallback, new EventContainer<T>());
-            ((EventContainerBase)_CallbackToEventContainer[doWorkCallback]).ProgressChanged += value;
+            lock (_UserStateToAsyncOperation.SyncRoot)
+            {
+                if (!_CallbackToEventContainer.Contains(doWorkCallback)) _CallbackToEventContainer.Add(doWorkCallback, new EventContainer<T>());
+                ((EventContainerBase)_CallbackToEventContainer[doWorkCallback]).ProgressChanged += value;
+            }
         }
         protected void UnregisterProgressChanged<T>(DoWorkCallback<T> doWorkCallback, ProgressChangedEventHandler value)
         {
-            ((EventContainerBase)_CallbackToEventContainer[doWorkCallback]).ProgressChanged -= value;
+            lock (_UserStateToAsyncOperation.SyncRoot)
+            {
+                ((EventContainerBase)_CallbackToEventContainer[doWorkCallback]).ProgressChanged -= value;
+            }
         }
     }
 }

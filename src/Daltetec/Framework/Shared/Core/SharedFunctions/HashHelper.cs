@@ -38,7 +38,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         /// <param name="hashAlgorithm"></param>
         /// <param name="buffer"></param>
         /// <returns></returns>
-        public static KeyValuePair<int, string> CopyHashed(string sourcePath, Stream output, HashAlgorithm hashAlgorithm, byte[] buffer)
+        public static KeyValuePair<long, string> CopyHashed(string sourcePath, Stream output, HashAlgorithm hashAlgorithm, byte[] buffer)
         {
             using (var fileStream = File.OpenRead(sourcePath))
             {
@@ -57,9 +57,9 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         /// <param name="hashAlgorithm"></param>
         /// <param name="buffer"></param>
         /// <returns></returns>
-        public static KeyValuePair<int, string> CopyHashed(Stream input, long length, string targetPath, HashAlgorithm hashAlgorithm, byte[] buffer)
+        public static KeyValuePair<long, string> CopyHashed(Stream input, long length, string targetPath, HashAlgorithm hashAlgorithm, byte[] buffer)
         {
-            using (var fileStream = File.OpenWrite(targetPath))
+            using (var fileStream = File.Create(targetPath))
             {
                 return CopyHashed(input, length, fileStream, hashAlgorithm, buffer);
             }
@@ -77,32 +77,32 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         /// <param name="hashAlgorithm"></param>
         /// <param name="buffer"></param>
         /// <returns></returns>
-        public static KeyValuePair<int, string> CopyHashed(Stream input, long length, Stream output, HashAlgorithm hashAlgorithm, byte[] buffer)
+        public static KeyValuePair<long, string> CopyHashed(Stream input, long length, Stream output, HashAlgorithm hashAlgorithm, byte[] buffer)
         {
             // Resets the algorithm, so one instance can be reused across calls, though not
             // concurrently.
             hashAlgorithm.Initialize();
-            int sourcePointer = 0;
-            // Loops until length bytes have been read. If the input ends early, Read returns 0 and
-            // the loop never ends.
+            long sourcePointer = 0;
+            // Loops until length bytes have been read. An input that ends early throws.
             while (sourcePointer < length)
             {
                 // For example, length 150000 with a 64000 buffer reads 64000, 64000 and then 22000
                 // bytes.
                 var toBeRead = (int)Math.Min(buffer.Length, length - sourcePointer);
                 int read = input.Read(buffer, 0, toBeRead);
+                if (read == 0)
+                    throw new EndOfStreamException();
                 // The hash is fed the same bytes that are written, so it matches the copied
                 // content.
                 hashAlgorithm.TransformBlock(buffer, 0, read, buffer, 0);
                 output.Write(buffer, 0, read);
-                // The counter is an int, so lengths over int.MaxValue overflow it.
                 sourcePointer += read;
             }
             // An empty final block completes the hash after the stream data has been processed.
             hashAlgorithm.TransformFinalBlock(buffer, 0, 0);
             // The key is the number of bytes copied and the value is the hex digest from
             // Hash2String.
-            return new KeyValuePair<int, string>(sourcePointer, Hash2String(hashAlgorithm.Hash));
+            return new KeyValuePair<long, string>(sourcePointer, Hash2String(hashAlgorithm.Hash));
         }
 
         #region Plain copy functions
@@ -148,9 +148,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         /// <param name="buffer"></param>
         public static void Copy(Stream input, long length, string targetPath, byte[] buffer)
         {
-            // File.OpenWrite does not truncate, so a longer existing target keeps its old trailing
-            // bytes.
-            using (var fileStream = File.OpenWrite(targetPath))
+            using (var fileStream = File.Create(targetPath))
             {
                 Copy(input, length, fileStream, buffer);
             }
@@ -166,13 +164,15 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         /// <param name="buffer"></param>
         public static void Copy(Stream input, long length, Stream output, byte[] buffer)
         {
-            int sourcePointer = 0;
-            // Same loop as CopyHashed without hashing. It also spins forever if the input ends
-            // before length.
+            long sourcePointer = 0;
+            // Same loop as CopyHashed without hashing. It also throws if the input ends before
+            // length.
             while (sourcePointer < length)
             {
                 var toBeRead = (int)Math.Min(buffer.Length, length - sourcePointer);
                 int read = input.Read(buffer, 0, toBeRead);
+                if (read == 0)
+                    throw new EndOfStreamException();
                 output.Write(buffer, 0, read);
                 sourcePointer += read;
             }

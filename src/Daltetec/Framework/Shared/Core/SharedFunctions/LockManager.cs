@@ -22,37 +22,37 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
         public void Read<T>(Func<T> readFunc, Action<T> postReadAction = null)
         {
-            Modify(ReaderWriterLockSlimMode.Read, readFunc, postReadAction);
+            Observe(Modify(ReaderWriterLockSlimMode.Read, readFunc, postReadAction));
         }
 
         public void Write<T>(Func<T> writeFunc, Action<T> postWriteAction = null)
         {
-            Modify(ReaderWriterLockSlimMode.Write, writeFunc, postWriteAction);
+            Observe(Modify(ReaderWriterLockSlimMode.Write, writeFunc, postWriteAction));
         }
 
         public void Read(Action readAction)
         {
-            Modify(ReaderWriterLockSlimMode.Read, () =>
+            Observe(Modify(ReaderWriterLockSlimMode.Read, () =>
             {
                 readAction();
                 return true;
-            }, null);
+            }, null));
         }
 
         public void Write(Action writeAction)
         {
-            Modify(ReaderWriterLockSlimMode.Write, () =>
+            Observe(Modify(ReaderWriterLockSlimMode.Write, () =>
             {
                 writeAction();
                 return true;
-            }, null);
+            }, null));
         }
 
         /// <summary>
         /// On the UI thread this returns before the work finishes, so callers get the result only
         /// through the follow-up.
         /// </summary>
-        private async void Modify<T>(ReaderWriterLockSlimMode mode, Func<T> writeFunc, Action<T> postWriteAction = null)
+        private async Task Modify<T>(ReaderWriterLockSlimMode mode, Func<T> writeFunc, Action<T> postWriteAction = null)
         {
             var dispatcher = ServiceLocator.GetDispatcher();
 
@@ -74,6 +74,23 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             {
                 postWriteAction(ret);
             }
+        }
+
+        /// <summary>
+        /// A run that finished on the calling thread hands its exception to the caller; a run still
+        /// awaiting on the UI thread raises it there when it ends.
+        /// </summary>
+        private static void Observe(Task modification)
+        {
+            if (modification.IsCompleted)
+                modification.GetAwaiter().GetResult();
+            else
+                RaiseOnCompletion(modification);
+        }
+
+        private static async void RaiseOnCompletion(Task modification)
+        {
+            await modification;
         }
 
         private T ModifyInternal<T>(ReaderWriterLockSlimMode mode, Func<T> writeFunc)

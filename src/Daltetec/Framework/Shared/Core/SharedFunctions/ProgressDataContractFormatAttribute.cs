@@ -8,7 +8,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
     /// <summary>
     /// The format attribute for computed message.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Class)]
+    [AttributeUsage(AttributeTargets.Method)]
     public sealed class ProgressDataContractFormatAttribute : Attribute,
         IOperationBehavior
     {

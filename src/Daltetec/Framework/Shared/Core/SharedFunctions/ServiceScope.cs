@@ -46,7 +46,9 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
     protected virtual void Dispose(bool disposing)
     {
-      if (disposing && ServiceLocator != null)
+      // A locator already flagged disposed has its teardown queued, so a repeated call does nothing.
+      var serviceLocator = ServiceLocator;
+      if (disposing && serviceLocator != null && !serviceLocator.IsDisposed())
       {
         DisposeServiceLocator();
       }

@@ -72,7 +72,18 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         // The handler is registered before starting, so a fast completion cannot be missed.
         RegisterCompleted(action, lambdaEventHandler);
 
-        ExecuteAsync(userState, action);
+        // Without the caller's synchronization context the completion is raised on a pool thread,
+        // as the caller's thread is blocked below.
+        var synchronizationContext = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(null);
+        try
+        {
+          ExecuteAsync(userState, action);
+        }
+        finally
+        {
+          SynchronizationContext.SetSynchronizationContext(synchronizationContext);
+        }
 
         mr.Wait();
 
@@ -121,7 +132,9 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
     protected bool TaskCanceled(object userState)
     {
       // Find the task's AsyncOperation object, it it exists.
-      AsyncOperation asyncOp = this._UserStateToAsyncOperation[userState] as AsyncOperation;
+      AsyncOperation asyncOp;
+      lock (this._UserStateToAsyncOperation.SyncRoot)
+        asyncOp = this._UserStateToAsyncOperation[userState] as AsyncOperation;
 
       return asyncOp == null;
     }
@@ -158,7 +171,9 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
     /// </summary>
     protected bool PostProgress(object userState, int progressPercentage)
     {
-      EventContainer target = _UserStateToEventContainer[userState] as EventContainer;
+      EventContainer target;
+      lock (this._UserStateToAsyncOperation.SyncRoot)
+        target = _UserStateToEventContainer[userState] as EventContainer;
       if (target != null)
       {
         return Post(userState, target.OnProgressChanged, new ProgressChangedEventArgs(progressPercentage, userState));
@@ -175,11 +190,10 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
     /// </summary>
     public void CancelAsync(object userState)
     {
-
-      AsyncOperation asyncOp = this._UserStateToAsyncOperation[userState] as AsyncOperation;
-      if (asyncOp != null)
+      lock (this._UserStateToAsyncOperation.SyncRoot)
       {
-        lock (this._UserStateToAsyncOperation.SyncRoot)
+        AsyncOperation asyncOp = this._UserStateToAsyncOperation[userState] as AsyncOperation;
+        if (asyncOp != null)
         {
           this._UserStateToAsyncOperation.Remove(userState);
         }
@@ -200,15 +214,18 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         {
           // Add throws if the state is already mapped. That exception is caught here and reported
           // as the task's error.
-          _UserStateToEventContainer.Add(asyncOperation.UserSuppliedState, _ActionToEventContainer[action]);
+          lock (this._UserStateToAsyncOperation.SyncRoot)
+            _UserStateToEventContainer.Add(asyncOperation.UserSuppliedState, _ActionToEventContainer[action]);
           action(asyncOperation.UserSuppliedState);
-          _UserStateToEventContainer.Remove(asyncOperation.UserSuppliedState);
+          lock (this._UserStateToAsyncOperation.SyncRoot)
+            _UserStateToEventContainer.Remove(asyncOperation.UserSuppliedState);
         }
         catch (Exception ex)
         {
           //wrap the exception so that its available in the completion
           e = ex;
-          _UserStateToEventContainer.Remove(asyncOperation.UserSuppliedState);
+          lock (this._UserStateToAsyncOperation.SyncRoot)
+            _UserStateToEventContainer.Remove(asyncOperation.UserSuppliedState);
         }
       }
 
@@ -232,26 +249,32 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
       AsyncCompletedEventArgs completionArgs = new AsyncCompletedEventArgs(exception, canceled, asyncOperation.UserSuppliedState);
 
-      if (this._ActionToEventContainer != null && this._ActionToEventContainer.Contains(action))
+      lock (this._UserStateToAsyncOperation.SyncRoot)
       {
-        // PostOperationCompleted ends the AsyncOperation. No Post is allowed on it afterwards.
-        asyncOperation.PostOperationCompleted(((EventContainer)this._ActionToEventContainer[action]).OnCompleted, completionArgs);
-      }
-      else
-      {//if there are no completed handlers - still perform the OperationCompleted to clean up the AsyncOperation stuff:
-        // OperationCompleted is still called so the AsyncOperation is ended even when no handlers
-        // are registered.
-        asyncOperation.OperationCompleted();
+        if (this._ActionToEventContainer != null && this._ActionToEventContainer.Contains(action))
+        {
+          // PostOperationCompleted ends the AsyncOperation. No Post is allowed on it afterwards.
+          asyncOperation.PostOperationCompleted(((EventContainer)this._ActionToEventContainer[action]).OnCompleted, completionArgs);
+        }
+        else
+        {//if there are no completed handlers - still perform the OperationCompleted to clean up the AsyncOperation stuff:
+          // OperationCompleted is still called so the AsyncOperation is ended even when no handlers
+          // are registered.
+          asyncOperation.OperationCompleted();
+        }
       }
     }
 
     protected void RegisterCompleted(Action<Object> action, AsyncCompletedEventHandler value)
     {
-      if (!_ActionToEventContainer.Contains(action))
+      lock (this._UserStateToAsyncOperation.SyncRoot)
       {
-        _ActionToEventContainer.Add(action, new EventContainer());
+        if (!_ActionToEventContainer.Contains(action))
+        {
+          _ActionToEventContainer.Add(action, new EventContainer());
+        }
+        ((EventContainer)_ActionToEventContainer[action]).Completed += value;
       }
-      ((EventContainer)_ActionToEventContainer[action]).Completed += value;
     }
 
     /// <summary>
@@ -259,21 +282,30 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
     /// </summary>
     protected void UnregisterCompleted(Action<Object> action, AsyncCompletedEventHandler value)
     {
-      ((EventContainer)_ActionToEventContainer[action]).Completed -= value;
+      lock (this._UserStateToAsyncOperation.SyncRoot)
+      {
+        ((EventContainer)_ActionToEventContainer[action]).Completed -= value;
+      }
     }
 
     protected void RegisterProgressChanged(Action<Object> action, ProgressChangedEventHandler value)
     {
-      if (!_ActionToEventContainer.Contains(action))
+      lock (this._UserStateToAsyncOperation.SyncRoot)
       {
-        _ActionToEventContainer.Add(action, new EventContainer());
+        if (!_ActionToEventContainer.Contains(action))
+        {
+          _ActionToEventContainer.Add(action, new EventContainer());
+        }
+        ((EventContainer)_ActionToEventContainer[action]).ProgressChanged += value;
       }
-      ((EventContainer)_ActionToEventContainer[action]).ProgressChanged += value;
     }
 
     protected void UnregisterProgressChanged(Action<Object> action, ProgressChangedEventHandler value)
     {
-      ((EventContainer)_ActionToEventContainer[action]).ProgressChanged -= value;
+      lock (this._UserStateToAsyncOperation.SyncRoot)
+      {
+        ((EventContainer)_ActionToEventContainer[action]).ProgressChanged -= value;
+      }
     }
 
 
