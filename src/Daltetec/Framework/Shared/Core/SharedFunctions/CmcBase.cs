@@ -39,17 +39,17 @@ public abstract class CmcBase<TService> : IContainerInitialized, IDisposable
       this._IsInitialized = true;
       // The lock and flag make sure the cache action is registered only once per instance, however
       // often this is called.
-      this.ServiceLocator!.GetInstance<ICmcCacheManager>().RegisterCacheAction((object) this, (Action<bool>) (isEnabled => this.SetCacheStatus(isEnabled)));
+      this.ServiceLocator!.GetInstance<ICmcCacheManager>().RegisterCacheAction(this, isEnabled => this.SetCacheStatus(isEnabled));
     }
   }
 
   protected void ProcessServiceAction(Action<TService> action)
   {
-    this.ProcessServiceFunc<object>((Func<TService, object>) (s =>
+    this.ProcessServiceFunc<object>(s =>
     {
       action(s);
-      return (object) null!;
-    }));
+      return null!;
+    });
   }
 
   private void SetCacheStatus(bool active)
@@ -110,7 +110,7 @@ public abstract class CmcBase<TService> : IContainerInitialized, IDisposable
   protected void VerifyCacheLoadingFinished()
   {
     if (!this.WaitCacheLoadingFinished())
-      throw new CmcNotActiveException("Der Cmc Cache {0} ist nicht aktiv.".FormatWith((IFormatProvider) Thread.CurrentThread.CurrentUICulture, (object) this.GetType().Name));
+      throw new CmcNotActiveException("Der Cmc Cache {0} ist nicht aktiv.".FormatWith(Thread.CurrentThread.CurrentUICulture, this.GetType().Name));
   }
 
   /// <summary>
@@ -121,7 +121,7 @@ public abstract class CmcBase<TService> : IContainerInitialized, IDisposable
   public void Dispose()
   {
     this.Dispose(true);
-    GC.SuppressFinalize((object) this);
+    GC.SuppressFinalize(this);
   }
 
   protected virtual void Dispose(bool disposing)
@@ -131,8 +131,8 @@ public abstract class CmcBase<TService> : IContainerInitialized, IDisposable
     if (this._CacheLoadingFinished != null)
     {
       this._CacheLoadingFinished.Dispose();
-      this._CacheLoadingFinished = (ManualResetEventSlim?) null;
+      this._CacheLoadingFinished = null;
     }
-    this.ServiceLocator = (IServiceLocator) null!;
+    this.ServiceLocator = null!;
   }
 }
