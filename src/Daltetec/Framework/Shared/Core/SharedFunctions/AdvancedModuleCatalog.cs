@@ -80,20 +80,20 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
           var loader = (InnerModuleInfoLoader)domain.CreateInstanceFrom(loaderType.Assembly.Location, loaderType.FullName, false, BindingFlags.CreateInstance, null, new object[] { _AssemblyLocations }, null, null).Unwrap();
           /***************************************************************************/
           // Modul-Pfad setzen, Zuerst vom ModulePath der vom Framework.App aufgerufenen Library 
-          string folder_1 = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-          string folder_2 = this._ModulePath;
-          var module_info_list = new List<ModuleInfo>();
+          string entryFolder = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+          string moduleFolder = this._ModulePath;
+          var moduleInfos = new List<ModuleInfo>();
 
-          bool ckeck_1 = Directory.Exists(folder_1);
-          bool ckeck_2 = Directory.Exists(folder_2);
+          bool entryFolderExists = Directory.Exists(entryFolder);
+          bool moduleFolderExists = Directory.Exists(moduleFolder);
           // The loader knows the application's loaded assemblies before the folders are searched.
           loader.LoadAssemblies(loadedAssemblies);
-          if (ckeck_1)
-            module_info_list.AddRange(loader.GetExtendedModuleInfo(folder_1));
-          if (ckeck_2)
-            module_info_list.AddRange(loader.GetExtendedModuleInfo(folder_2));
+          if (entryFolderExists)
+            moduleInfos.AddRange(loader.GetExtendedModuleInfo(entryFolder));
+          if (moduleFolderExists)
+            moduleInfos.AddRange(loader.GetExtendedModuleInfo(moduleFolder));
           /***************************************************************************/
-          this.Items.AddRange(module_info_list);
+          this.Items.AddRange(moduleInfos);
         }
       }
       finally
@@ -106,7 +106,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
     #region Property
     /*******************************************************************/
     /// <summary>
-    /// Gets a collection of modules with their associated talk service contracts.
+    /// Gets a collection of modules with their associated module service contracts.
     /// </summary>
     public IEnumerable<ExtendedModuleInfo> ModuleServiceContractInfos
     {
@@ -124,7 +124,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
       }
     }
     #endregion
-    #region Pribate Class
+    #region Private Class
     /// <remarks>
     /// Inherits from MarshalByRefObject
     /// </remarks>
@@ -148,18 +148,18 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
         if (moduleAttribute != null)
         {
-          foreach (CustomAttributeNamedArgument cana in moduleAttribute.NamedArguments)
+          foreach (CustomAttributeNamedArgument namedArgument in moduleAttribute.NamedArguments)
           {
-            switch (cana.MemberInfo.Name)
+            switch (namedArgument.MemberInfo.Name)
             {
               case "ModuleName":
-                moduleName = (string)cana.TypedValue.Value;
+                moduleName = (string)namedArgument.TypedValue.Value;
                 break;
               case "OnDemand":
-                onDemand = (bool)cana.TypedValue.Value;
+                onDemand = (bool)namedArgument.TypedValue.Value;
                 break;
               case "StartupLoaded":
-                onDemand = !(bool)cana.TypedValue.Value;
+                onDemand = !(bool)namedArgument.TypedValue.Value;
                 break;
             }
           }
@@ -173,27 +173,27 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         }
         /*******************************************************************/
         // Suchen nach dem benutzerdefinierten ModuleServiceContractAttribute. Siehe dazu auch die ModuleServiceContractInfos-Property
-        var talkServiceContracts = new List<ModuleServiceContractInfo>();
+        var serviceContracts = new List<ModuleServiceContractInfo>();
 
         foreach (CustomAttributeData cad in CustomAttributeData.GetCustomAttributes(type).Where(cad => cad.Constructor.DeclaringType.FullName == typeof(ModuleServiceContractAttribute).FullName))
         {
-          ModuleServiceContractInfo talkServiceContract = new ModuleServiceContractInfo();
+          ModuleServiceContractInfo serviceContract = new ModuleServiceContractInfo();
 
           foreach (CustomAttributeTypedArgument arg in cad.ConstructorArguments)
           {
             if (typeof(ModuleServiceKind).FullName == arg.ArgumentType.FullName)
             {
-              talkServiceContract.Kind = (ModuleServiceKind)arg.Value;
+              serviceContract.Kind = (ModuleServiceKind)arg.Value;
             }
             else
             {
-              talkServiceContract.ServiceInterface = (Type)arg.Value;
+              serviceContract.ServiceInterface = (Type)arg.Value;
             }
           }
 
-          talkServiceContracts.Add(talkServiceContract);
+          serviceContracts.Add(serviceContract);
         }
-        return new ExtendedModuleInfo(moduleName, type.AssemblyQualifiedName, onDemand ? InitializationMode.OnDemand : InitializationMode.WhenAvailable, type.Assembly.CodeBase, talkServiceContracts.ToArray(), dependsOn.ToArray());
+        return new ExtendedModuleInfo(moduleName, type.AssemblyQualifiedName, onDemand ? InitializationMode.OnDemand : InitializationMode.WhenAvailable, type.Assembly.CodeBase, serviceContracts.ToArray(), dependsOn.ToArray());
       }
       /*******************************************************************/
       // Feststellen der Modul -Module 
@@ -216,7 +216,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         return modules;
       }
       /*******************************************************************/
-      private IEnumerable<ExtendedModuleInfo> GetNotAlreadyLoadedModuleInfos(DirectoryInfo directory, Type IModuleType, Assembly[] reflectionOnlyGetAssemblies)
+      private IEnumerable<ExtendedModuleInfo> GetNotAlreadyLoadedModuleInfos(DirectoryInfo directory, Type iModuleType, Assembly[] reflectionOnlyGetAssemblies)
       {
         var alreadyLoadedAssemblies = new Dictionary<Assembly, AssemblyName>();
         // Aufnehmen Assembly nach dem FullName
@@ -225,14 +225,14 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         var filteredFiles = directory.GetFiles("*.dll").Where(file => alreadyLoadedAssemblies.Keys.FirstOrDefault(assembly => String.Compare(Path.GetFileName(assembly.Location), file.Name, StringComparison.OrdinalIgnoreCase) == 0) == null);
         // eine Dictionary zum Suchen der bekannten Namen der Assembly-Dateien
         Dictionary<string, string> ignoreList = new Dictionary<string, string>();
-        var s1 = this.GetType().Namespace + ".AssembliesToIgnore.txt";
-        using (Stream filehandle = Assembly.GetExecutingAssembly().GetManifestResourceStream(s1))
+        var ignoreListResourceName = this.GetType().Namespace + ".AssembliesToIgnore.txt";
+        using (Stream ignoreListStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(ignoreListResourceName))
         {
-          if (filehandle != null)
+          if (ignoreListStream != null)
           {
-            StreamReader sr = new StreamReader(filehandle);
-            string buf = sr.ReadToEnd();
-            buf.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).AllExecute(a => ignoreList.Add(a, a));
+            StreamReader reader = new StreamReader(ignoreListStream);
+            string text = reader.ReadToEnd();
+            text.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).AllExecute(a => ignoreList.Add(a, a));
           }
         }
         foreach (FileInfo file in filteredFiles)
@@ -249,16 +249,16 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
               // Feststellen der Dll. location
               assemblyLocation = GetAssemblyLocations(assembly);
               // Aktuell benötigte Assemblies, die dieses Modul hat
-              AssemblyName[] ass_names = assembly.GetReferencedAssemblies();
-              foreach (AssemblyName as_name in ass_names)
+              AssemblyName[] referencedAssemblies = assembly.GetReferencedAssemblies();
+              foreach (AssemblyName reference in referencedAssemblies)
               {
-                foreach (AssemblyName as_already in alreadyLoadedAssemblies.Values)
+                foreach (AssemblyName alreadyLoaded in alreadyLoadedAssemblies.Values)
                 {
-                  if (as_already.Name == as_name.Name
-                    && as_already.FullName != as_name.FullName)
+                  if (alreadyLoaded.Name == reference.Name
+                    && alreadyLoaded.FullName != reference.FullName)
                   {
                     // assembly has wrong version
-                    throw new DaltetecIncompatibleAssemblyException(file.FullName, as_name.FullName, as_already.FullName);
+                    throw new DaltetecIncompatibleAssemblyException(file.FullName, reference.FullName, alreadyLoaded.FullName);
                   }
                 }
               }
@@ -276,8 +276,8 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
           if ((assemblyLocation & _AssemblyLocations) == _AssemblyLocations)
           {
             var exportedTypes = from t in assembly.GetExportedTypes()
-                                where IModuleType.IsAssignableFrom(t)
-                                      && (t != IModuleType)
+                                where iModuleType.IsAssignableFrom(t)
+                                      && (t != iModuleType)
                                       && !t.IsAbstract
                                 select t;
 

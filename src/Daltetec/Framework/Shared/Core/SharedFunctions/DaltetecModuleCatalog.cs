@@ -140,41 +140,41 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
                     }
                 }
 
-                var moduleDependency = CustomAttributeData.GetCustomAttributes(type)
+                var dependencyAttributes = CustomAttributeData.GetCustomAttributes(type)
                                                           .Where(
                                                               cad => cad.Constructor.DeclaringType.FullName
                                                                   == typeof(ModuleDependencyAttribute).FullName);
 
-                foreach (var customAttributeData in moduleDependency)
+                foreach (var customAttributeData in dependencyAttributes)
                 {
                     // The dependency's module name is its first constructor argument.
                     var arg = customAttributeData.ConstructorArguments[0];
                     moduleDependencies.Add((string)arg.Value);
                 }
 
-                var moduleServiceContractAttribute = CustomAttributeData.GetCustomAttributes(type)
+                var serviceContractAttributes = CustomAttributeData.GetCustomAttributes(type)
                                                                         .Where(
                                                                             cad => cad.Constructor.DeclaringType.FullName
                                                                                 == typeof(ModuleServiceContractAttribute).FullName);
 
-                foreach (var customAttributeData in moduleServiceContractAttribute)
+                foreach (var customAttributeData in serviceContractAttributes)
                 {
-                    var         module = new ModuleServiceContractInfo();
+                    var serviceContract = new ModuleServiceContractInfo();
                     foreach (var argument in customAttributeData.ConstructorArguments)
                     {
                         // Each argument is told apart by its type name. Every argument that is not
                         // a ModuleServiceKind is taken to be the service interface Type.
                         if (typeof(ModuleServiceKind).FullName == argument.ArgumentType.FullName)
                         {
-                            module.Kind = (ModuleServiceKind)argument.Value;
+                            serviceContract.Kind = (ModuleServiceKind)argument.Value;
                         }
                         else
                         {
-                            module.ServiceInterface = (Type)argument.Value;
+                            serviceContract.ServiceInterface = (Type)argument.Value;
                         }
                     }
 
-                    moduleServices.Add(module);
+                    moduleServices.Add(serviceContract);
                 }
 
 
@@ -203,13 +203,13 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
                 AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += reflectionOnlyResolveHandler;
 
-                var         reflectionOnlyAssemblies = AppDomain.CurrentDomain.ReflectionOnlyGetAssemblies();
+                var reflectionOnlyAssemblies = AppDomain.CurrentDomain.ReflectionOnlyGetAssemblies();
                 // First() throws if the IModule assembly was not preloaded by LoadAssemblies.
-                var         IModuleType = reflectionOnlyAssemblies.First(
+                var iModuleType = reflectionOnlyAssemblies.First(
                     asm => asm.FullName == typeof(IModule).Assembly.FullName).GetType(typeof(IModule).FullName);
 
                 // ToArray forces the lazy enumeration while the resolve handler is still attached.
-                var loadedModuleInfos = GetLoadedModuleInfos(directory, IModuleType, reflectionOnlyAssemblies).ToArray();
+                var loadedModuleInfos = GetLoadedModuleInfos(directory, iModuleType, reflectionOnlyAssemblies).ToArray();
                 
                 // If discovery throws, this line is skipped and the handler stays attached until
                 // the domain is unloaded.
@@ -220,7 +220,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
             private IEnumerable<ExtendedModuleInfo> GetLoadedModuleInfos(
                 DirectoryInfo directory,
-                Type IModuleType,
+                Type iModuleType,
                 Assembly[] reflectionOnlyAssemblies)
             {
                 // Each file named in the XML list must exist in the module folder. A missing file
@@ -230,8 +230,8 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
                     var filePath = Path.Combine(directory.FullName, daltetecAssemblyName);
                     var assembly = Assembly.ReflectionOnlyLoadFrom(filePath);
                     var moduleInfos = assembly.GetExportedTypes()
-                                              .Where(IModuleType.IsAssignableFrom)
-                                              .Where(t => t != IModuleType)
+                                              .Where(iModuleType.IsAssignableFrom)
+                                              .Where(t => t != iModuleType)
                                               .Where(t => !t.IsAbstract)
                                               .Select(type => this.CreateExtendedModuleInfo(type));
 
@@ -248,7 +248,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             /// </summary>
             private IEnumerable<ExtendedModuleInfo> GetNotAlreadyLoadedModuleInfos(
                 DirectoryInfo directory,
-                Type IModuleType,
+                Type iModuleType,
                 Assembly[] reflectionOnlyAssemblies)
             {
                 var alreadyLoadedAssemblies = new Dictionary<Assembly, AssemblyName>();
@@ -269,15 +269,15 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
                 var ignoreList = new Dictionary<string, string>();
 
-                    using (var assemblyStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(GetType().Namespace + ".AssembliesToIgnore.txt"))
+                using (var assemblyStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(GetType().Namespace + ".AssembliesToIgnore.txt"))
                 {
                     if (assemblyStream != null)
                     {
                         var streamReader = new StreamReader(assemblyStream);
-                                string text      = streamReader.ReadToEnd();
+                        string text = streamReader.ReadToEnd();
 
-                                 text.Split(new[] {Environment.NewLine},
-                                            StringSplitOptions.RemoveEmptyEntries).AllExecute(a => ignoreList.Add(a, a));
+                        text.Split(new[] {Environment.NewLine},
+                                   StringSplitOptions.RemoveEmptyEntries).AllExecute(a => ignoreList.Add(a, a));
 
                     }
                 }
@@ -306,7 +306,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
                                     // A reference whose simple name matches a loaded assembly but
                                     // whose full name differs (version, key or culture) makes the
                                     // file incompatible.
-                                    if (alreadyLoadedAssembly.Name                == reference.Name
+                                    if (alreadyLoadedAssembly.Name == reference.Name
                                         && alreadyLoadedAssembly.FullName != reference.FullName)
                                     {
                                         throw new DaltetecIncompatibleAssemblyException(
@@ -331,11 +331,11 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
                     // This is a flag test. None (0) only passes when _AssemblyLocations is also 0,
                     // and the constructor prevents that.
-                    if ((assemblyLocations& _AssemblyLocations) == _AssemblyLocations)
+                    if ((assemblyLocations & _AssemblyLocations) == _AssemblyLocations)
                     {
-                        var moduleInfos = assembly.GetExportedTypes().Where(IModuleType.IsAssignableFrom).
+                        var moduleInfos = assembly.GetExportedTypes().Where(iModuleType.IsAssignableFrom).
                             Where(
-                            t => t != IModuleType).
+                            t => t != iModuleType).
                             Where(
                             t => !t.IsAbstract).
                             Select(type => CreateExtendedModuleInfo(type));
@@ -502,14 +502,14 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
             var xDocument = XDocument.Load(_ReweXmlFileName);
 
-            var requiredFileNames = from xElements in xDocument.Elements("ReweFiles").Elements("ReweFileDescription")
-                                    where xElements.Element("ModuleLoaderType") != null && xElements.Element("ModuleLoaderType").Value == clientOrServer
-                                    select xElements;
+            var requiredDescriptions = from element in xDocument.Elements("ReweFiles").Elements("ReweFileDescription")
+                                    where element.Element("ModuleLoaderType") != null && element.Element("ModuleLoaderType").Value == clientOrServer
+                                    select element;
 
             var fileNames = new List<string>();
 
             // An entry that matches but has no FileName element throws NullReferenceException.
-            fileNames.AddRange(from requiredFileName in requiredFileNames select requiredFileName.Element("FileName").Value);
+            fileNames.AddRange(from description in requiredDescriptions select description.Element("FileName").Value);
 
             return fileNames;
         }
