@@ -34,11 +34,11 @@ namespace System.Configuration
         {
             foreach (var concretePropInformation in element.GetType().GetProperties())
             {
-                var mi = concretePropInformation.GetSetMethod(true);
+                var setMethod = concretePropInformation.GetSetMethod(true);
 
                 // Non-public setters count because GetSetMethod is asked with true; static setters
                 // are skipped.
-                if ((mi != null) && !mi.IsStatic)
+                if ((setMethod != null) && !setMethod.IsStatic)
                 {
                     //GetCustomAttributes ist case sensitive, deshalb GetProperites
                     if (concretePropInformation.GetCustomAttributes(typeof(ConfigurationPropertyAttribute), true).FirstOrDefault() is ConfigurationPropertyAttribute configPropAttr && configPropAttr.Name.ToUpperInvariant() == name.ToUpperInvariant())
@@ -47,9 +47,9 @@ namespace System.Configuration
                         // non-numeric text, and any other property type throws even though the
                         // name matched.
                         if (concretePropInformation.PropertyType == typeof(int))
-                            mi.Invoke(element, new object[] { int.Parse(value) });
+                            setMethod.Invoke(element, new object[] { int.Parse(value) });
                         else if (concretePropInformation.PropertyType == typeof(string))
-                            mi.Invoke(element, new object[] { value });
+                            setMethod.Invoke(element, new object[] { value });
                         else
                             throw new InvalidOperationException("Unknown property type");
                         // The first property whose configuration name matches, ignoring case,

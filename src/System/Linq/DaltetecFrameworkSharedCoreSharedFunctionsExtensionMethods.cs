@@ -387,7 +387,7 @@ namespace System.Linq
         {
             //Just in case 'source' is null, when the recursive call is made with a null set there
             //is an illusion of sucessful operation.
-            var raction = action;
+            var recursiveAction = action;
 
             //This 'clever' construct cannot really be optimised for maxDegreeOfParallelism by
             //design. There are so many dimensions where the landscape can change that it's
@@ -401,7 +401,7 @@ namespace System.Linq
                 // square root of the parent's degree, e.g. 16 -> 4 -> 2 -> 1 -> 1. From a degree
                 // of 1 or more it never drops below 1, while 0 stays 0 and keeps every level
                 // serial.
-                raction = item =>
+                recursiveAction = item =>
                 {
                     action(item);
 
@@ -430,15 +430,15 @@ namespace System.Linq
                         // Each item goes through exceptionManager.Process, so the policy decides
                         // whether that item's exception is swallowed or rethrown. Rethrown
                         // exceptions are gathered by Parallel.ForEach into an AggregateException.
-                        Parallel.ForEach(source, new ParallelOptions { MaxDegreeOfParallelism = maxDegreeOfParallelism }, y => 
+                        Parallel.ForEach(source, new ParallelOptions { MaxDegreeOfParallelism = maxDegreeOfParallelism }, item =>
                         {
                             if (policy != ExceptionPolicy.None)
                             {
-                                exceptionManager.Process(() => raction(y), policy);
-                            } 
+                                exceptionManager.Process(() => recursiveAction(item), policy);
+                            }
                             else
                             {
-                                raction(y); 
+                                recursiveAction(item);
                             }
                         });
                     }
@@ -446,7 +446,7 @@ namespace System.Linq
                     {
                         // Without a policy, any item exception stops new items from starting and
                         // surfaces as an AggregateException.
-                        Parallel.ForEach(source, new ParallelOptions { MaxDegreeOfParallelism = maxDegreeOfParallelism }, raction);
+                        Parallel.ForEach(source, new ParallelOptions { MaxDegreeOfParallelism = maxDegreeOfParallelism }, recursiveAction);
                     }
                 }
                 else
@@ -458,11 +458,11 @@ namespace System.Linq
                     {
                         if (policy != ExceptionPolicy.None)
                         {
-                            exceptionManager.Process(() => raction(item), policy);
+                            exceptionManager.Process(() => recursiveAction(item), policy);
                         }
                         else
                         {
-                            raction(item);
+                            recursiveAction(item);
                         }
                     }
                 }
@@ -492,17 +492,17 @@ namespace System.Linq
             {
                 // The default scheduler is named explicitly so that any ambient custom scheduler
                 // is not used for the iterations.
-                result = Parallel.ForEach(items, new ParallelOptions { CancellationToken = canellationToken, TaskScheduler = TaskScheduler.Default }, (i, l) =>
+                result = Parallel.ForEach(items, new ParallelOptions { CancellationToken = canellationToken, TaskScheduler = TaskScheduler.Default }, (item, loopState) =>
                 {
                     try
                     {
-                        body(i);
+                        body(item);
                     }
                     catch (Exception exception)
                     {
                         // Stop only prevents new iterations from starting. Iterations already
                         // running finish and may enqueue further exceptions.
-                        l.Stop();
+                        loopState.Stop();
                         exceptions.Enqueue(exception);
                     }
                 });

@@ -206,8 +206,8 @@ namespace Microsoft.Practices.ServiceLocation
                         // The constructor with the most parameters wins. Among constructors with
                         // equal counts the pick depends on reflection order. A type with no public
                         // constructor falls through to the plain registration below.
-                        InjectionConstructor cons = new InjectionConstructor(parameterList);
-                        container.RegisterType<TFrom, TTo>(name, GetLifetimeManager(lifetime), cons);
+                        InjectionConstructor injectionConstructor = new InjectionConstructor(parameterList);
+                        container.RegisterType<TFrom, TTo>(name, GetLifetimeManager(lifetime), injectionConstructor);
                         // Returning inside try still runs the finally block, so the write lock is
                         // released.
                         return;
@@ -241,9 +241,9 @@ namespace Microsoft.Practices.ServiceLocation
         /// plain blocking EnterWriteLock can be replaced with a 3-second timeout. Renaming that
         /// field makes GetField return null and this throws NullReferenceException.
         /// </summary>
-        private static void TryEnterWriteLock(this ReaderWriterLockExtension rl, Type type, string name)
+        private static void TryEnterWriteLock(this ReaderWriterLockExtension extension, Type type, string name)
         {
-            var readerWriterLock = (ReaderWriterLockSlim)typeof(ReaderWriterLockExtension).GetField("readerWriterLock", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.GetField).GetValue(rl);
+            var readerWriterLock = (ReaderWriterLockSlim)typeof(ReaderWriterLockExtension).GetField("readerWriterLock", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.GetField).GetValue(extension);
             // A timeout here usually means the current thread already holds a read lock on the
             // container, for example while resolving a constructor that registers something.
             // Waiting would then deadlock, so the call fails after 3 s instead.

@@ -12,11 +12,11 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
   {
     public static T GetData<T>(this ICacheManager manager,string key) where T:new()
     {
-      var tret = default(T);
-      var ret = manager.GetData(key);
-      if (ret is T)
-        tret = (T)ret;
-      return tret;
+      var result = default(T);
+      var data = manager.GetData(key);
+      if (data is T)
+        result = (T)data;
+      return result;
     }
   }
 

@@ -57,13 +57,13 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
             // The root locator's manager supplies the starting state, so a manager built in a
             // child locator agrees with the root on whether caching is enabled.
-            var ambSvcLoc = GetAmbientServiceLocator();
-            if (ambSvcLoc != ServiceLocator && ambSvcLoc.IsRegistered<ICmcCacheManager>())
+            var ambientServiceLocator = GetAmbientServiceLocator();
+            if (ambientServiceLocator != ServiceLocator && ambientServiceLocator.IsRegistered<ICmcCacheManager>())
             {
-                var ambientCm = (CmcCacheManagerBase)ambSvcLoc.GetInstance<ICmcCacheManager>();
+                var ambientCacheManager = (CmcCacheManagerBase)ambientServiceLocator.GetInstance<ICmcCacheManager>();
                 // Setting this through the property would run cache actions, but none are
                 // registered yet at this point.
-                IsCacheEnabled = ambientCm.IsCacheEnabled;
+                IsCacheEnabled = ambientCacheManager.IsCacheEnabled;
             }
         }
 
@@ -97,13 +97,13 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
         private Microsoft.Practices.ServiceLocation.IServiceLocator GetAmbientServiceLocator()
         {
-            var ret = ServiceLocator;
+            var locator = ServiceLocator;
             // Walks up until GetParent returns null; the locator reached is the root.
-            while (ret.GetParent() != null)
+            while (locator.GetParent() != null)
             {
-                ret = ret.GetParent();
+                locator = locator.GetParent();
             }
-            return ret;
+            return locator;
         }
 
         /// <summary>
@@ -132,11 +132,11 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
         public void RegisterCacheAction(object sender, Action<bool> cacheAction)
         {
-            var prio = GetPrio(sender);
+            var priority = GetPrio(sender);
 
             lock (_Lock)
             {
-                _CacheActions.Add(Tuple.Create(prio, new WeakReference(cacheAction.Target), cacheAction.Method));
+                _CacheActions.Add(Tuple.Create(priority, new WeakReference(cacheAction.Target), cacheAction.Method));
 
                 // The new subscriber is called at once with the current state, so it starts in step
                 // with the manager.
@@ -153,7 +153,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
                 if (ServiceLocator == null)
                     return;
 
-                Tuple<int, WeakReference, MethodInfo>[] tupels = null;
+                Tuple<int, WeakReference, MethodInfo>[] cacheActions = null;
                 // Enabling runs ascending priority and disabling runs descending, so teardown
                 // mirrors setup. With priorities 1, 5 and 9, enabling runs 1, 5, 9 and disabling
                 // runs 9, 5, 1.
@@ -161,17 +161,17 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
                 {    //Bei aktivieren den Cache von klein nach gross
                     // ToArray takes a snapshot, so dead entries can be removed from _CacheActions
                     // while the snapshot is iterated.
-                    tupels = _CacheActions.OrderBy(x => x.Item1).ToArray();
+                    cacheActions = _CacheActions.OrderBy(x => x.Item1).ToArray();
                 }
                 else
                 {
                     //Bei deaktivieren den Cache von gross nach klein
-                    tupels = _CacheActions.OrderByDescending(x => x.Item1).ToArray();
+                    cacheActions = _CacheActions.OrderByDescending(x => x.Item1).ToArray();
                 }
 
                 // Serial AllExecute with no policy: an exception thrown by one action stops the
                 // rest, and it propagates while the lock is still held.
-                tupels.AllExecute(a =>
+                cacheActions.AllExecute(a =>
                 {
                     var target = a.Item2.Target;
                     if (target != null)

@@ -62,8 +62,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
         public static Configuration GetConfiguration()
         {
-            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            return(config);
+            return ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
         }
 
         public static Configuration GetConfiguration(String path)
@@ -71,14 +70,12 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             var exeConfigurationFileMap = new ExeConfigurationFileMap {
                 ExeConfigFilename = path
             };
-            var config = ConfigurationManager.OpenMappedExeConfiguration(exeConfigurationFileMap, ConfigurationUserLevel.None);
-            return(config);
+            return ConfigurationManager.OpenMappedExeConfiguration(exeConfigurationFileMap, ConfigurationUserLevel.None);
         }
 
         public static ServiceModelSectionGroup GetServiceModel(Configuration config)
         {
-            ServiceModelSectionGroup serviceModel = ServiceModelSectionGroup.GetSectionGroup(config);
-            return(serviceModel);
+            return ServiceModelSectionGroup.GetSectionGroup(config);
         }
 
         /// <summary>
@@ -92,9 +89,9 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             if (!String.IsNullOrEmpty(endpointElement.BehaviorConfiguration))
             {
                 MethodInfo createBehavior = typeof(BehaviorExtensionElement).GetMethod("CreateBehavior", BindingFlags.NonPublic | BindingFlags.Instance);
-                EndpointBehaviorElement bep = serviceModel.Behaviors.EndpointBehaviors[endpointElement.BehaviorConfiguration];
+                EndpointBehaviorElement behaviorElement = serviceModel.Behaviors.EndpointBehaviors[endpointElement.BehaviorConfiguration];
                 serviceEndpoint.Behaviors.Clear();
-                foreach (BehaviorExtensionElement behaviorExt in bep)
+                foreach (BehaviorExtensionElement behaviorExt in behaviorElement)
                 {
                     var behavior = (IEndpointBehavior)createBehavior.Invoke(behaviorExt, null);
                     // Removes a behaviour of the same type first, because the keyed behaviour
@@ -115,15 +112,15 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         public static System.ServiceModel.Channels.Binding ResolveBinding(ServiceModelSectionGroup serviceModelSectionGroup, ChannelEndpointElement endpoint)
         {
             var bindings = serviceModelSectionGroup.Bindings;
-            foreach (var binding in bindings.BindingCollections)
+            foreach (var bindingCollection in bindings.BindingCollections)
             {
-                if (binding.BindingName == endpoint.Binding)
+                if (bindingCollection.BindingName == endpoint.Binding)
                 {
-                    foreach (var configuredBinding in binding.ConfiguredBindings)
+                    foreach (var configuredBinding in bindingCollection.ConfiguredBindings)
                     {
                         if (configuredBinding.Name == endpoint.BindingConfiguration)
                         {
-                            var instance = (System.ServiceModel.Channels.Binding)Activator.CreateInstance(binding.BindingType);
+                            var instance = (System.ServiceModel.Channels.Binding)Activator.CreateInstance(bindingCollection.BindingType);
                             instance.Name = configuredBinding.Name;
                             configuredBinding.ApplyConfiguration(instance);
                             return instance;
@@ -136,17 +133,16 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
         public static T GetConfigurationSection<T>(String name) where T : ConfigurationSection
         {
-            Configuration c = GetConfiguration();
-            return c.GetSection(name) as T;
+            return GetConfiguration().GetSection(name) as T;
         }
 
         public static TResult GetConfigurationSectionInfo<TResult, TInterface>(String name,
     Func<TInterface, TResult> func) where TInterface : ConfigurationSection
         {
-            TInterface s = GetConfigurationSection<TInterface>(name);
-            if (s != null)
+            TInterface section = GetConfigurationSection<TInterface>(name);
+            if (section != null)
             {
-                return func(s);
+                return func(section);
             }
             // Returns the default value when the section is missing or is not of type TInterface.
             return default(TResult);

@@ -19,7 +19,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             var propertyName = propertyExpression.ExtractPropertyName();
             var bitPosition = 0;
             var uintPosition = 0;
-            var properties = poco.GetType().GetProperties().Where(property => property.GetCustomAttributes(true).Any(x => x as DataMemberAttribute != null)).OrderBy(property => property.Name).ToArray();
+            var properties = poco.GetType().GetProperties().Where(property => property.GetCustomAttributes(true).Any(x => x is DataMemberAttribute)).OrderBy(property => property.Name).ToArray();
             if (poco.ValidProperties == null)
             {
                 // For example, 33 data-member properties give Ceiling(33 / 32.0) = 2 uints.
@@ -63,7 +63,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             var uintPosition = 0;
             // Must use the same filter and ordering as SetIsValid, or the bits would map to
             // different properties.
-            var properties = poco.GetType().GetProperties().Where(property => property.GetCustomAttributes(true).Any(x => x as DataMemberAttribute != null)).OrderBy(property => property.Name).ToArray();
+            var properties = poco.GetType().GetProperties().Where(property => property.GetCustomAttributes(true).Any(x => x is DataMemberAttribute)).OrderBy(property => property.Name).ToArray();
             foreach (var property in properties)
             {
                 if (property.Name == propertyName)

@@ -4,15 +4,15 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 {
     public static class DorrinexOnlineHelper
     {
-        private static IAkteDbBo _akteDbBo = new AkteDbBo();
+        private static IAkteDbBo _AkteDbBo = new AkteDbBo();
 
         /// <summary>
         /// A new WizardHelper is created on every call; no state is kept between calls.
         /// </summary>
         public static void OpenLinkClientDashboard(int idClient)
         {
-            IWizardHelper wh = new WizardHelper();
-            wh.OpenLinkClientDashboard(idClient);
+            IWizardHelper wizardHelper = new WizardHelper();
+            wizardHelper.OpenLinkClientDashboard(idClient);
         }
     }
 }

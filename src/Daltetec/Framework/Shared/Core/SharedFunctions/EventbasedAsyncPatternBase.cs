@@ -168,11 +168,11 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             CompletionMethod(result, exception, TaskCanceled(asyncOperation.UserSuppliedState), asyncOperation, doWorkCallback);
         }
         //Completion method which raises the completed event.
-        private void CompletionMethod<T>(T result, Exception exception, bool Canceled, AsyncOperation asyncOperation, DoWorkCallback<T> doWorkCallback)
+        private void CompletionMethod<T>(T result, Exception exception, bool canceled, AsyncOperation asyncOperation, DoWorkCallback<T> doWorkCallback)
         {
             // If the task was not previously canceled,
             // remove the task from the list of tasks.
-            if (!Canceled)
+            if (!canceled)
             {
                 lock (_UserStateToAsyncOperation.SyncRoot)
                     _UserStateToAsyncOperation.Remove(asyncOperation.UserSuppliedState);
@@ -180,7 +180,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
             // Package the results of the operation in an
             // AsyncCompletedEventArgs<T>.
-            var eventArgs = new AsyncCompletedEventArgs<T>(result, exception, Canceled, asyncOperation.UserSuppliedState);
+            var eventArgs = new AsyncCompletedEventArgs<T>(result, exception, canceled, asyncOperation.UserSuppliedState);
 
             // End the task. The asyncOperation object is responsible 
             // for marshaling the call.

@@ -43,7 +43,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         /// <summary>
         /// Ressource-Manager
         /// </summary>
-        private Dictionary<String, ResourceManager> _ResourceManager = new Dictionary<String, ResourceManager>();
+        private Dictionary<String, ResourceManager> _ResourceManagers = new Dictionary<String, ResourceManager>();
 
         /// <summary>
         /// Definiert für GetLabel eine BaseKey je Context
@@ -67,23 +67,23 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         {
             // An unregistered baseKey yields null rather than an exception; a null baseKey throws
             // from the dictionary lookup.
-            if (_ResourceManager.ContainsKey(baseKey))
+            if (_ResourceManagers.ContainsKey(baseKey))
             {
-                return _ResourceManager[baseKey].GetObject(key, this.CurrentUICulture);
+                return _ResourceManagers[baseKey].GetObject(key, this.CurrentUICulture);
             }
             return null;
         }
 
         public String GetString(String key, String baseKey)
         {
-            Object o = GetValue(key, baseKey);
-            if (o == null)
+            Object value = GetValue(key, baseKey);
+            if (value == null)
             {
                 // A missing text is shown wrapped in inverted question marks, e.g. "Save" becomes
                 // "¿Save¿", so gaps stay visible in the UI.
                 return "¿" + key + "¿";
             }
-            return o.ToString();
+            return value.ToString();
         }
 
         public void RegisterResources(Type resourceType)
@@ -96,17 +96,17 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         /// </summary>
         public void RegisterResources(String baseKey, Type resourceType)
         {
-            ResourceManager rm = new ResourceManager(resourceType);
-            if (_ResourceManager.ContainsKey(baseKey))
+            ResourceManager resourceManager = new ResourceManager(resourceType);
+            if (_ResourceManagers.ContainsKey(baseKey))
             {
                 // The old manager's cached resource sets are released before it is dropped.
-                _ResourceManager[baseKey].ReleaseAllResources();
-                this._ResourceManager[baseKey] = rm;
+                _ResourceManagers[baseKey].ReleaseAllResources();
+                this._ResourceManagers[baseKey] = resourceManager;
                 CultureChanged.SafeInvoke(this, EventArgs.Empty);
             }
             else
             {
-                this._ResourceManager.Add(baseKey, rm);
+                this._ResourceManagers.Add(baseKey, resourceManager);
             }
         }
 
@@ -133,11 +133,11 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
                 if (_Dispatcher.Thread.CurrentUICulture != value)
                 {
                     _Dispatcher.Thread.CurrentUICulture = value;
-                    foreach (ResourceManager rm in this._ResourceManager.Values)
+                    foreach (ResourceManager resourceManager in this._ResourceManagers.Values)
                     {
                         // Cached resource sets are released before listeners are notified, so
                         // their re-queries read under the new culture.
-                        rm.ReleaseAllResources();
+                        resourceManager.ReleaseAllResources();
                     }
                     CultureChanged.SafeInvoke(this, EventArgs.Empty);
                 }
@@ -161,9 +161,9 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             // does the lookup fall back to name_Label under DefaultLabelBaseKey.
             if (_LabelBaseKeys != null && _LabelBaseKeys.ContainsKey(context))
             {
-                Object o = GetValue(context + "_" + name + "_Label", _LabelBaseKeys[context]);
+                Object value = GetValue(context + "_" + name + "_Label", _LabelBaseKeys[context]);
                 // The cast throws if a non-string resource is stored under a label key.
-                if (o != null) return (String)o;
+                if (value != null) return (String)value;
             }
             return GetString(name + "_Label", DefaultLabelBaseKey);
         }

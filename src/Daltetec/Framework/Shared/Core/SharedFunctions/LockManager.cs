@@ -52,27 +52,27 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         /// On the UI thread this returns before the work finishes, so callers get the result only
         /// through the follow-up.
         /// </summary>
-        private async Task Modify<T>(ReaderWriterLockSlimMode mode, Func<T> writeFunc, Action<T> postWriteAction = null)
+        private async Task Modify<T>(ReaderWriterLockSlimMode mode, Func<T> func, Action<T> postAction = null)
         {
             var dispatcher = ServiceLocator.GetDispatcher();
 
-            T ret = default(T);
+            T result = default(T);
 
             // Locked work moves to the thread pool to keep the UI responsive; the await resumes on
             // the captured context, so the follow-up runs on the UI thread.
             if (dispatcher != null && dispatcher.CheckAccess())
             {
-                ret = await Task.Run(() => ModifyInternal(mode, writeFunc));
+                result = await Task.Run(() => ModifyInternal(mode, func));
             }
             else
             {
                 // Other threads run both the work and the follow-up synchronously.
-                ret = ModifyInternal(mode, writeFunc);
+                result = ModifyInternal(mode, func);
             }
 
-            if (postWriteAction != null)
+            if (postAction != null)
             {
-                postWriteAction(ret);
+                postAction(result);
             }
         }
 
@@ -93,9 +93,9 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             await modification;
         }
 
-        private T ModifyInternal<T>(ReaderWriterLockSlimMode mode, Func<T> writeFunc)
+        private T ModifyInternal<T>(ReaderWriterLockSlimMode mode, Func<T> func)
         {
-            return ReaderWriterLock.Execute(mode, writeFunc);
+            return ReaderWriterLock.Execute(mode, func);
         }
 
         #region IDisposable Members

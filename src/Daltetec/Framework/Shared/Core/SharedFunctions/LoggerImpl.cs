@@ -81,26 +81,26 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             // Formats only with arguments, so a message holding literal braces is written as is.
             string message = parameters == null || parameters.Length == 0 ? msg : String.Format(msg, parameters);
 
-            var he = new LogEntry
+            var logEntry = new LogEntry
             {
                 TimeStamp = DateTime.Now,
                 Message = message,
                 Severity = severity
             };
-            he.Categories.Add(@"General Policy");
-            he.Categories.Add(@"General");
+            logEntry.Categories.Add(@"General Policy");
+            logEntry.Categories.Add(@"General");
 
             // Dispose nulls the field; after disposal, or when ShouldLog rejects the entry, it
             // goes to Logger.Write on the caller's thread.
-            var events = _EnqueuedEvent;
-            if (events != null && Logger.ShouldLog(he))
+            var enqueuedEvent = _EnqueuedEvent;
+            if (enqueuedEvent != null && Logger.ShouldLog(logEntry))
             {
-                _LogEntryQueue.Enqueue(he);
-                events.Set();
+                _LogEntryQueue.Enqueue(logEntry);
+                enqueuedEvent.Set();
             }
             else
             {
-                Logger.Write(he);
+                Logger.Write(logEntry);
             }          
         }
 

@@ -36,10 +36,10 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         /// </summary>
         private static void ReplaceDataContractSerializerOperationBehavior(OperationDescription description)
         {
-            var dcs = description.Behaviors.Find<DataContractSerializerOperationBehavior>();
-            if (dcs != null)
+            var defaultBehavior = description.Behaviors.Find<DataContractSerializerOperationBehavior>();
+            if (defaultBehavior != null)
             {
-                description.Behaviors.Remove(dcs);
+                description.Behaviors.Remove(defaultBehavior);
             }
 
             // It is added even when no default behavior was present.

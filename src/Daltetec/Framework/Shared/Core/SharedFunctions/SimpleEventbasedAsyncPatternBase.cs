@@ -54,23 +54,23 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
     {
       AsyncCompletedEventArgs resultEventArgs = null;
 
-      using (ManualResetEventSlim mr = new ManualResetEventSlim(false))
+      using (ManualResetEventSlim completedEvent = new ManualResetEventSlim(false))
       {
         //to support - multiple tasks in calling class simultaneously
         Object userState = Guid.NewGuid();
 
-        AsyncCompletedEventHandler lambdaEventHandler = null;
-        lambdaEventHandler = (o, e) =>
+        AsyncCompletedEventHandler completedHandler = null;
+        completedHandler = (o, e) =>
         {
           if (userState == e.UserState)
           {
             resultEventArgs = e;
-            mr.Set();
+            completedEvent.Set();
           }
         };
 
         // The handler is registered before starting, so a fast completion cannot be missed.
-        RegisterCompleted(action, lambdaEventHandler);
+        RegisterCompleted(action, completedHandler);
 
         // Without the caller's synchronization context the completion is raised on a pool thread,
         // as the caller's thread is blocked below.
@@ -85,9 +85,9 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
           SynchronizationContext.SetSynchronizationContext(synchronizationContext);
         }
 
-        mr.Wait();
+        completedEvent.Wait();
 
-        UnregisterCompleted(action, lambdaEventHandler);
+        UnregisterCompleted(action, completedHandler);
       }
 
       if (resultEventArgs.Error != null)
@@ -118,10 +118,10 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
       }
 
       // Start the asynchronous operation.
-      ExecuteIfNotCanceledCallback exeucteDelegate = new ExecuteIfNotCanceledCallback(ExecuteIfNotCanceled);
+      ExecuteIfNotCanceledCallback executeDelegate = new ExecuteIfNotCanceledCallback(ExecuteIfNotCanceled);
       // Delegate BeginInvoke runs the work on the thread pool. No callback is passed, and
       // EndInvoke is never called.
-      exeucteDelegate.BeginInvoke(asyncOp, action, null, null);
+      executeDelegate.BeginInvoke(asyncOp, action, null, null);
     }
 
 
@@ -203,7 +203,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
     private void ExecuteIfNotCanceled(AsyncOperation asyncOperation, Action<object> action)
     {
-      Exception e = null;
+      Exception exception = null;
 
       // Check that the task is still active
       // The operation may have been canceled before
@@ -223,14 +223,14 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         catch (Exception ex)
         {
           //wrap the exception so that its available in the completion
-          e = ex;
+          exception = ex;
           lock (this._UserStateToAsyncOperation.SyncRoot)
             _UserStateToEventContainer.Remove(asyncOperation.UserSuppliedState);
         }
       }
 
       // Complete the task. 
-      CompletionMethod(e, TaskCanceled(asyncOperation.UserSuppliedState), asyncOperation, action);
+      CompletionMethod(exception, TaskCanceled(asyncOperation.UserSuppliedState), asyncOperation, action);
 
     }
 

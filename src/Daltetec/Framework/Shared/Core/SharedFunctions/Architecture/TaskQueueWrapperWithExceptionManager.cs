@@ -40,10 +40,10 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions.Architecture
         {
             // Item1 says whether the error should surface. Item2 is an optional replacement
             // exception; when it is null, the original is used.
-            var x = _ExceptionManager.RethrowRecommended(e.Error, _Policy);
-            if (x.Item1)
+            var recommendation = _ExceptionManager.RethrowRecommended(e.Error, _Policy);
+            if (recommendation.Item1)
             {
-                var ex = x.Item2 ?? e.Error;
+                var ex = recommendation.Item2 ?? e.Error;
                 // Copied to a local so an unsubscribe between the check and the call cannot leave
                 // it null.
                 var handler = _Error;
