@@ -7,10 +7,6 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
     /// Defines definable application's assembly locations.
     /// </summary>
     [Flags]
-    /// <summary>
-    /// Defines constant values.
-    /// </summary>
-    /// <seealso cref="System.Enum" />
     public enum AssemblyLocations
     { 
         /// <summary>

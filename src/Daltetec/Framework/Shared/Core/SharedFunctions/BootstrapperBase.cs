@@ -27,13 +27,13 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
     {
         private object _RegistrationToken;
         public event EventHandler LoggerCreated;
-        private List<System.Diagnostics.TraceListener> _AdditionalTraceListener = new List<System.Diagnostics.TraceListener>();
+        private List<TraceListener> _AdditionalTraceListeners = new List<TraceListener>();
         protected abstract object RegisterForShutdown(Action shutdownAction);
         protected abstract void UnregisterForShutdown(object registrationToken);
-        private ServiceScope _ServiceLocatorToken;
+        private ServiceScope _ServiceScope;
         public IServiceLocator ServiceLocator
         {
-            get { return _ServiceLocatorToken?.ServiceLocator; }
+            get { return _ServiceScope?.ServiceLocator; }
         }
 
         protected BootstrapperBase() : base()
@@ -61,8 +61,8 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
                             // The Enterprise Library container points at this scope's locator, so
                             // it is cleared before the scope is disposed.
                             EnterpriseLibraryContainer.Current = null;
-                            _ServiceLocatorToken.Dispose();
-                            _ServiceLocatorToken = null;
+                            _ServiceScope.Dispose();
+                            _ServiceScope = null;
                         };
                     var dispatcher = ServiceLocator.GetDispatcher();
                     if (dispatcher != null && !dispatcher.CheckAccess())
@@ -100,7 +100,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             return LoggingHelper.LoggerFacade;
         }
 
-        protected virtual Microsoft.Practices.EnterpriseLibrary.Common.Configuration.Unity.EnterpriseLibraryCoreExtension CreateCoreExtension()
+        protected virtual EnterpriseLibraryCoreExtension CreateCoreExtension()
         {
             return ServiceLocator.GetInstance<EnterpriseLibraryCoreExtension>();
         }
@@ -144,7 +144,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
 
         public void AddTraceListener(TraceListener listener)
         {
-            _AdditionalTraceListener.Add(listener);
+            _AdditionalTraceListeners.Add(listener);
         }
 
         public override void Run(Boolean runWithDefaultConfiguration)
@@ -154,7 +154,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             if (ServiceLocatorFactory.CurrentServiceLocator != null)
                 throw new InvalidOperationException("Der Bootstrapper muss derjenige sein, der den ambient container erzeugt, denn er disposed ihn auch.");
 
-            _ServiceLocatorToken = new ServiceScope();
+            _ServiceScope = new ServiceScope();
 
             if (ServiceLocatorFactory.CurrentServiceLocator == null)
                 throw new InvalidOperationException("Der Bootstrapper muss derjenige sein, der den ambient container erzeugt, denn er disposed ihn auch.");
@@ -179,7 +179,7 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
             // If no "General" source is configured, the listeners are not attached. Listeners added
             // after this point are never attached.
             Microsoft.Practices.EnterpriseLibrary.Logging.Logger.Writer.TraceSources.TryGetValue("General", out var logSource);
-            _AdditionalTraceListener.AllExecute(listener => logSource?.Listeners.Add(listener));
+            _AdditionalTraceListeners.AllExecute(listener => logSource?.Listeners.Add(listener));
 
             LoggingHelper.Write(TraceEventType.Verbose, "Logger created.");
             LoggerCreated.SafeInvoke(this, EventArgs.Empty);

@@ -258,8 +258,6 @@ namespace Daltetec.Framework.Shared.Core.SharedFunctions
         }
         else
         {//if there are no completed handlers - still perform the OperationCompleted to clean up the AsyncOperation stuff:
-          // OperationCompleted is still called so the AsyncOperation is ended even when no handlers
-          // are registered.
           asyncOperation.OperationCompleted();
         }
       }

@@ -3,7 +3,6 @@ using System.CodeDom.Compiler;
 using System.Xml.Serialization;
 using System.Security.Cryptography;
 using System.Security;
-using SysXBase = System;
 namespace Daltetec.Framework.Shared.Core.SharedFunctions.Xml
 { 
     /// <remarks/> 
